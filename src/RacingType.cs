@@ -1,0 +1,10 @@
+/// <summary>
+/// Values follow declaration order from 0, so inserting a member shifts every later value.
+/// </summary>
+public enum RacingType
+{
+    NormalRacing,
+    DailyRacing,
+    OnlineRacing,
+    Customized
+}
