@@ -5,7 +5,8 @@ using System.Collections.Generic;
 public enum AIType {
 	NORMAL,
 	SPORT,
-	POLICE
+	POLICE,
+	RACER
 }
 
 public enum CollisionType {
@@ -602,6 +603,10 @@ public class AIController : MonoBehaviour {
 
 					return;
 				}
+			}
+
+			if(isCrashed) {
+				crashSimulation();
 			}
 
 			positionZ = aiTransform.position.z;

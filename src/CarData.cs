@@ -74,11 +74,7 @@ public class CarData
     /// </summary>
     public int nitroUpgradeLevel { get { return DataController.instance.getNitroUpgradeLevelForCar(model); } }
 
-    /// <summary>
-    /// Uses 0.031 where the next and max versions use 0.03, so at level 1 this gives maxSpeed +
-    /// 4.96 while nextUpgradedMaxSpeed at level 0 gives maxSpeed + 4.8.
-    /// </summary>
-    public float upgradedMaxSpeed { get { return maxSpeed + ((maxSpeedUpgradeLevel) * maxSpeedUpgradeFactor * 0.031f); } }
+    public float upgradedMaxSpeed { get { return maxSpeed + ((maxSpeedUpgradeLevel) * maxSpeedUpgradeFactor * 0.03f); } }
     public float upgradedBraking { get { return braking + ((brakingUpgradeLevel) * brakingUpgradeFactor * 0.03f); } }
     public float upgradedHandling { get { return handling + ((handlingUpgradeLevel) * handlingUpgradeFactor * 0.03f); } }
     public float upgradedAcceleration { get { return acceleration + ((accelerationUpgradeLevel) * accelerationUpgradeFactor * 0.03f); } }

@@ -236,7 +236,7 @@ public class CustomizeUIController : MonoBehaviour
                 prizeRatio += 200;
             }
 
-            if (raceMode == RaceMode.Standard)
+            if (raceMode == RaceMode.Normal)
             {
                 prizeRatio += 1000;
             }
@@ -285,7 +285,7 @@ public class CustomizeUIController : MonoBehaviour
             prizeRatio *= (policeRate + 1) * 5;
 
             prizeCoin = (int)prizeRatio;
-            prizeText.text = prizeCoin.ToString("N0C");
+            prizeText.text = prizeCoin.ToString("N0") + "C";
             prizeTitle.text = I2.Loc.ScriptLocalization.bigprize;
 
         }

@@ -103,7 +103,7 @@ public class DailyBonusController : MonoBehaviour
         // The bonus date is today, so the offered day is the one after the last claim.
         if (UnbiasedTime.Instance.Now().Date == DataController.instance.nextBonusDate.Date)
         {
-            nextBonusDayNumber = DataController.instance.lastClaimedDailyBonusDayNumber;
+            nextBonusDayNumber = DataController.instance.lastClaimedDailyBonusDayNumber + 1;
             canClaim = true;
         }
         else if (UnbiasedTime.Instance.Now().Date < DataController.instance.nextBonusDate.Date)

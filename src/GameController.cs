@@ -1511,9 +1511,7 @@ public class GameController : MonoBehaviour
 
         Tools.disableConnectionMonitor();
 
-        // racingController is only set in Racing games, so this call reads it through that
-        // reference.
-        if (racingController.currentRacingType == RacingType.HeadToHead)
+        if (RacingController.instance.currentRacingType == RacingType.NormalRacing)
         {
             ApplicationController.shouldForwardToRaces = true;
         }

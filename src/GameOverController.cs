@@ -182,9 +182,7 @@ public class GameOverController : MonoBehaviour
 		{
 			PGS.SubmitScore("YOUR_LEADERBOARD_ID_SCORE", (long)GameController.getFinalScore(), string.Empty);
 			PGS.SubmitScore("YOUR_LEADERBOARD_ID_SPEED", (long)GameController.getFinalMaxSpeed(), string.Empty);
-			// The cast applies before the multiply, so the fraction is dropped first: 2.7 km
-			// becomes 2, then 200.
-			PGS.SubmitScore("YOUR_LEADERBOARD_ID_DISTANCE", ((long)GameController.getFinalDistance() * 100L), string.Empty);
+			PGS.SubmitScore("YOUR_LEADERBOARD_ID_DISTANCE", ((long)(GameController.getFinalDistance() * 100L)), string.Empty);
 		}
 
 		// Scores are compared as truncated ints, so 1234.9 against a stored 1234 is not a new high
@@ -239,36 +237,36 @@ public class GameOverController : MonoBehaviour
 			levelBar.fillAmount = DataController.instance.xpPercent;
 
 			/* Update Coins (or Prize) */
-			scoreCoinsLabel.text = Mathf.Lerp(0.0F, scoreCoins, (Time.time - coinAnimationStartTime) / 0.5F).ToString("N0C");
+			scoreCoinsLabel.text = Mathf.Lerp(0.0F, scoreCoins, (Time.time - coinAnimationStartTime) / 0.5F).ToString("N0") + "C";
 
 			/* Update Race Bonus */
 			if(raceBonusCoins > 0)
 			{
 				// Staggered: the race bonus starts at 0.2 s, eliminate 0.4, distance 0.6, near
 				// pass 0.8, high speed 0.9, front lift 1.0, wrong lane 1.2.
-				raceBonusCoinsLabel.text = "+" + Mathf.Lerp(0.0F, raceBonusCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.05F)) / 0.5F).ToString("N0C");
+				raceBonusCoinsLabel.text = "+" + Mathf.Lerp(0.0F, raceBonusCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.05F)) / 0.5F).ToString("N0") + "C";
 			}
 
 			/* Update eliminate coins */
-			eliminateCoinsLabel.text = "+" + Mathf.Lerp(0.0F, eliminateCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.10F)) / 0.5F).ToString("N0C");
+			eliminateCoinsLabel.text = "+" + Mathf.Lerp(0.0F, eliminateCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.10F)) / 0.5F).ToString("N0") + "C";
 
 			/* Update distance coins */
-			distanceCoinsLabel.text = "+" + Mathf.Lerp(0.0F, distanceCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.15F)) / 0.5F).ToString("N0C");
+			distanceCoinsLabel.text = "+" + Mathf.Lerp(0.0F, distanceCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.15F)) / 0.5F).ToString("N0") + "C";
 
 			/* Update near pass coins */
-			nearpassCoinsLabel.text = "+" + Mathf.Lerp(0.0F, nearpassCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.20F)) / 0.5F).ToString("N0C");
+			nearpassCoinsLabel.text = "+" + Mathf.Lerp(0.0F, nearpassCoins, (Time.time - coinAnimationStartTime - (4.0F * 0.20F)) / 0.5F).ToString("N0") + "C";
 			
 			/* Update high speed coins */
-			highspeedCoinsLabel.text = "+" + Mathf.Lerp(0.0F, highspeedCoins, (Time.time - coinAnimationStartTime - 0.9F) / 0.5F).ToString("N0C");
+			highspeedCoinsLabel.text = "+" + Mathf.Lerp(0.0F, highspeedCoins, (Time.time - coinAnimationStartTime - 0.9F) / 0.5F).ToString("N0") + "C";
 
 			/* Update front lift coins */
-			frontliftCoinsLabel.text = "+" + Mathf.Lerp(0.0F, frontliftCoins, (Time.time - coinAnimationStartTime - 1.0F) / 0.5F).ToString("N0C");
+			frontliftCoinsLabel.text = "+" + Mathf.Lerp(0.0F, frontliftCoins, (Time.time - coinAnimationStartTime - 1.0F) / 0.5F).ToString("N0") + "C";
 
 			/* Update wrong lane coins */
-			wronglaneCoinsLabel.text = "+" + Mathf.Lerp(0.0F, wronglaneCoins, (Time.time - coinAnimationStartTime - 1.2F) / 0.5F).ToString("N0C");
+			wronglaneCoinsLabel.text = "+" + Mathf.Lerp(0.0F, wronglaneCoins, (Time.time - coinAnimationStartTime - 1.2F) / 0.5F).ToString("N0") + "C";
 
 			/* Update total coins */
-			totalCoinsLabel.text = Mathf.Lerp(0.0F, totalCoins, (Time.time - coinAnimationStartTime) / 1.7F).ToString("N0C");
+			totalCoinsLabel.text = Mathf.Lerp(0.0F, totalCoins, (Time.time - coinAnimationStartTime) / 1.7F).ToString("N0") + "C";
 		}
 	}
 

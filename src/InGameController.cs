@@ -295,8 +295,7 @@ public class InGameController : MonoBehaviour
 			yield return false;
 		}
 		
-		// begin was reset before the fade, so this wait ends immediately; the digit steps below
-		// reset begin before each hold.
+		begin = Time.realtimeSinceStartup;
 		while (Time.realtimeSinceStartup < begin + duration1)
 		{
 			yield return false;
