@@ -27,7 +27,7 @@ public class Achievements : MonoBehaviour {
 		// The list is not cleared after unlocking, so each call sends every queued achievement
 		// again.
 		foreach(var achievement in pendingAchievements) {
-			GameguruTools.PGS.UnlockAchievement(achievement, true);
+			GarnodorTools.PGS.UnlockAchievement(achievement, true);
 		}
 	}
 }

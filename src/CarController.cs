@@ -1153,7 +1153,7 @@ public class CarController : MonoBehaviour
 			GameController.finalFrontliftDuration += Time.deltaTime;
 		}
 
-		if (ApplicationController.currentGameType == GameType.Endless && ApplicationController.currentLaneType == LaneType.Twoway)
+		if (ApplicationController.currentGameType == GameType.Missions && ApplicationController.currentLaneType == LaneType.Twoway)
 		{
 			bool isWrongLane = false;
 

@@ -172,17 +172,17 @@ public class InputController : MonoBehaviour {
     #region Camera
     
     /// <summary>
-    /// Cycles TOP, HOOD, FRONT, BACK, then TOP again; any other mode also goes to TOP.
+    /// Cycles DEFAULT, HOOD, FRONT, BACK, then DEFAULT again; any other mode also goes to DEFAULT.
     /// </summary>
     public void toggleCamera() {
-        if (DataController.instance.cameraMode == CameraMode.TOP) {
+        if (DataController.instance.cameraMode == CameraMode.DEFAULT) {
             DataController.instance.cameraMode = CameraMode.HOOD;
         } else if (DataController.instance.cameraMode == CameraMode.HOOD) {
             DataController.instance.cameraMode = CameraMode.FRONT;
         } else if (DataController.instance.cameraMode == CameraMode.FRONT) {
             DataController.instance.cameraMode = CameraMode.BACK;
         } else {
-            DataController.instance.cameraMode = CameraMode.TOP;
+            DataController.instance.cameraMode = CameraMode.DEFAULT;
         }
     }
     

@@ -690,7 +690,7 @@ public class RacingUIController : MonoBehaviour {
             // Win counting and race advancing happen when the screen is shown, not when the race
             // ends.
             DataController.instance.wins++;
-            if (RacingController.instance.currentRace.racingType == RacingType.Classic)
+            if (RacingController.instance.currentRace.racingType == RacingType.NormalRacing)
             {
                 RacingController.instance.setToNextRace();
             }

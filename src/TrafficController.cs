@@ -176,7 +176,7 @@ public class TrafficController : MonoBehaviour
 			}
 		}
 
-		if(ApplicationController.currentGameType == GameType.FreeRoam || ApplicationController.currentGameType == GameType.Police)
+		if(ApplicationController.currentGameType == GameType.Missions || ApplicationController.currentGameType == GameType.Police)
 		{
 			if(!GameController.customizedGame)
 			{

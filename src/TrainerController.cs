@@ -86,7 +86,7 @@ public class TrainerController : MonoBehaviour
 
 		yield return new WaitForSeconds(0.3f);
 
-		if(currentType == TrainingTypes.Game)
+		if(currentType == TrainingTypes.Scenario)
 		{
 			dialogueLines.Enqueue(ScriptLocalization.Get("training_0").Replace("[name]", DataController.instance.playerName));
 			dialogueLines.Enqueue(ScriptLocalization.Get("training_1"));
@@ -282,9 +282,9 @@ public class TrainerController : MonoBehaviour
 			return;
 		}
 
-		if(currentType == TrainingTypes.Game)
+		if(currentType == TrainingTypes.Scenario)
 		{
-			// On the game tutorial's final line the garage button is highlighted.
+			// On the scenario tutorial's final line the garage button is highlighted.
 			if(dialogueLines.Count == 1)
 			{
 				show(garageButton, 80f);

@@ -1,5 +1,5 @@
 /// <summary>
-/// NONE is 0, and the steps then run 1 to 4.
+/// NONE is 0, and the steps then run 1 to 4. ACCELERATE (5) is raised when a tutorial closes and riding resumes.
 /// </summary>
 public enum TutorialStep
 {
@@ -7,5 +7,6 @@ public enum TutorialStep
     CONTROLS,
     HIGHSPEED,
     FRONTLIFT,
-    NITRO
+    NITRO,
+    ACCELERATE
 }

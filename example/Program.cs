@@ -1,0 +1,217 @@
+// Host example: plays Unity's part (scenes and prefabs built in code) and runs a frame loop driven by typed commands.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class Example
+{
+    // Registers every scene builder and every Resources.Load path with the engine stand-in.
+    public static void RegisterAll()
+    {
+        Scenes.RegisterAll();
+        Prefabs.RegisterAll();
+    }
+}
+
+public static class Program
+{
+    static int errorsShown;
+    static readonly Assembly[] assemblies = { typeof(CarController).Assembly, typeof(GameObject).Assembly };
+
+    public static int Main(string[] args)
+    {
+        string data = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+        if (string.IsNullOrEmpty(data)) data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".motogame");
+        Directory.CreateDirectory(data);
+        Host.Reset();
+        Host.dataPath = data;
+        Host.ReloadPlayerPrefs();
+        Example.RegisterAll();
+        if (!Console.IsInputRedirected) Console.WriteLine("commands: load <scene> | run <s> | key <KeyCode> down|up | call <Type>.<method> [args] | show <Type> | quit");
+        string line = Console.ReadLine();
+        if (line == null) { Boot(); return 0; }
+        do {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            if (line == "quit" || line == "exit") break;
+            try { Execute(line); } catch (Exception e) { Console.WriteLine("! " + line + ": " + Inner(e).Message); }
+            FlushErrors();
+        } while ((line = Console.ReadLine()) != null);
+        return 0;
+    }
+
+    // No input: boot the loader and run until the main menu is up, then show it.
+    static void Boot()
+    {
+        Execute("load loader");
+        Type menu = FindType("MenuController");
+        bool up = Host.RunUntil(() => { FlushErrors(); return menu != null && Object.FindObjectOfType(menu) != null; }, 300f);
+        FlushErrors();
+        Console.WriteLine(up ? "menu is up after " + Time.realtimeSinceStartup.ToString("0.0") + " s" : "menu not up after 300 s");
+        if (up) Execute("show MenuController");
+    }
+
+    static void Execute(string line)
+    {
+        string[] w = Split(line);
+        switch (w[0]) {
+            case "load": Need(w, 2); Host.LoadScene(w[1]); Console.WriteLine("loaded " + w[1]); break;
+            case "run":
+                Need(w, 2);
+                Host.RunUntil(() => { FlushErrors(); return false; }, Num(w[1]));
+                Console.WriteLine("t=" + Time.realtimeSinceStartup.ToString("0.00") + " s");
+                break;
+            case "key":
+                Need(w, 3);
+                Host.SetKey(Parse<KeyCode>(w[1]), w[2] == "down" ? true : w[2] == "up" ? false : throw new ArgumentException("down or up, not " + w[2]));
+                break;
+            case "call": Need(w, 2); Call(w); break;
+            case "show": Need(w, 2); Show(w[1]); break;
+            default: throw new ArgumentException("unknown command '" + w[0] + "' (load, run, key, call, show, quit)");
+        }
+    }
+
+    static void Call(string[] w)
+    {
+        int dot = w[1].LastIndexOf('.');
+        if (dot < 1) throw new ArgumentException("expected <Type>.<method>");
+        Type type = FindType(w[1].Substring(0, dot)) ?? throw new ArgumentException("no type " + w[1].Substring(0, dot));
+        string name = w[1].Substring(dot + 1);
+        int n = w.Length - 2;
+        MethodInfo[] ms = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+            .Where(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= n && m.GetParameters().Length >= n).ToArray();
+        if (ms.Length == 0) throw new ArgumentException("no method " + name + " with " + n + " argument(s) on " + type.Name);
+        MethodInfo method = ms.OrderBy(m => m.GetParameters().Length).First();
+        object target = null;
+        if (!method.IsStatic) {
+            target = Object.FindObjectOfType(type);
+            if ((Object)target == null) throw new ArgumentException("no active " + type.Name + " in the scene");
+        }
+        ParameterInfo[] ps = method.GetParameters();
+        object[] values = new object[ps.Length];
+        for (int i = 0; i < ps.Length; i++) values[i] = i < n ? Arg(w[i + 2], ps[i].ParameterType) : ps[i].DefaultValue;
+        object result;
+        try { result = method.Invoke(target, values); } catch (TargetInvocationException e) { throw e.InnerException; }
+        if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
+        else if (method.ReturnType != typeof(void)) Console.WriteLine(w[1] + " = " + Format(result));
+    }
+
+    static object Arg(string s, Type t)
+    {
+        if (t == typeof(string)) return s;
+        if (t == typeof(bool)) return bool.Parse(s);
+        if (t == typeof(int)) return int.Parse(s);
+        if (t == typeof(float)) return Num(s);
+        if (t == typeof(double)) return (double)Num(s);
+        if (t.IsEnum) return Enum.Parse(t, s, true);
+        if (typeof(GameObject) == t || typeof(Component).IsAssignableFrom(t)) {
+            GameObject go = FindObject(s) ?? throw new ArgumentException("no scene object named " + s);
+            if (t == typeof(GameObject)) return go;
+            MethodInfo get = typeof(GameObject).GetMethods().First(m => m.Name == "GetComponent" && m.IsGenericMethod && m.GetParameters().Length == 0);
+            object c = get.MakeGenericMethod(t).Invoke(go, null);
+            if ((Object)c == null) throw new ArgumentException(s + " has no " + t.Name);
+            return c;
+        }
+        if (!t.IsValueType) return null;
+        throw new ArgumentException("cannot pass '" + s + "' as " + t.Name);
+    }
+
+    // The named scene object, active ones first (what GameObject.Find or an inspector reference would give).
+    static GameObject FindObject(string name)
+    {
+        GameObject inactive = null;
+        foreach (GameObject go in AllObjects())
+            if (go.name == name) { if (go.activeInHierarchy) return go; if (inactive == null) inactive = go; }
+        return inactive;
+    }
+
+    static IEnumerable<GameObject> AllObjects()
+    {
+        var seen = new HashSet<GameObject>();
+        var stack = new Stack<Transform>(Host.sceneObjects.Where(g => g != null).Select(g => g.transform));
+        while (stack.Count > 0) {
+            Transform t = stack.Pop();
+            if (!seen.Add(t.gameObject)) continue;
+            yield return t.gameObject;
+            for (int i = t.childCount - 1; i >= 0; i--) stack.Push(t.GetChild(i));
+        }
+    }
+
+    static void Show(string typeName)
+    {
+        Type type = FindType(typeName) ?? throw new ArgumentException("no type " + typeName);
+        Object obj = typeof(Object).IsAssignableFrom(type) ? Object.FindObjectOfType(type) : null;
+        Console.WriteLine(type.Name + (obj != null ? " (" + obj.name + ")" : typeof(Component).IsAssignableFrom(type) ? " (none active)" : ""));
+        if (obj != null)
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+                Console.WriteLine("  " + f.Name + " = " + Format(f.GetValue(obj)));
+        foreach (FieldInfo f in type.GetFields(BindingFlags.Public | BindingFlags.Static))
+            if (!f.IsLiteral) Console.WriteLine("  static " + f.Name + " = " + Format(f.GetValue(null)));
+        foreach (PropertyInfo p in type.GetProperties(BindingFlags.Public | BindingFlags.Static))
+            if (p.GetIndexParameters().Length == 0 && p.CanRead) {
+                object v; try { v = p.GetValue(null); } catch (Exception e) { v = "<" + Inner(e).GetType().Name + ">"; }
+                if (!ReferenceEquals(v, obj)) Console.WriteLine("  static " + p.Name + " = " + Format(v));
+            }
+    }
+
+    static string Format(object v, int depth = 0)
+    {
+        if (v is Object o && o == null) return "null";
+        switch (v) {
+            case null: return "null";
+            case string s: return "\"" + s + "\"";
+            case float f: return f.ToString("0.###");
+            case UnityEngine.UI.Text t: return "\"" + t.text + "\"" + (t.gameObject.activeInHierarchy ? "" : " (hidden)");
+            case UnityEngine.UI.Toggle tg: return tg.isOn ? "checked" : "unchecked";
+            case UnityEngine.UI.Slider sl: return sl.value.ToString("0.###");
+            case GameObject go: return go.activeInHierarchy ? "on" : "off";
+            case Component c: return c.GetType().Name + " on " + c.gameObject.name;
+            case Object uo: return uo.GetType().Name + " " + uo.name;
+            case IList list when depth == 0:
+                return "[" + string.Join(", ", list.Cast<object>().Take(8).Select(x => Format(x, 1))) + (list.Count > 8 ? ", … " + list.Count : "") + "]";
+            case IList list: return list.GetType().Name + "(" + list.Count + ")";
+        }
+        Type t2 = v.GetType();
+        if (t2.IsPrimitive || t2.IsEnum || t2.Namespace == "UnityEngine" || t2.IsValueType) return v.ToString();
+        return t2.Name;
+    }
+
+    static void FlushErrors()
+    {
+        for (; errorsShown < Host.errors.Count; errorsShown++) {
+            Exception e = Inner(Host.errors[errorsShown]);
+            string at = e.StackTrace == null ? "" : e.StackTrace.Split('\n')[0].Trim();
+            Console.WriteLine("error: " + e.GetType().Name + ": " + e.Message + " " + at);
+        }
+    }
+
+    static Type FindType(string name)
+    {
+        foreach (Assembly a in assemblies)
+            foreach (Type t in a.GetTypes())
+                if (t.Name == name || t.FullName == name) return t;
+        return null;
+    }
+
+    static string[] Split(string line)
+    {
+        var parts = new List<string>();
+        for (int i = 0; i < line.Length;) {
+            if (char.IsWhiteSpace(line[i])) { i++; continue; }
+            if (line[i] == '"') { int e = line.IndexOf('"', i + 1); if (e < 0) e = line.Length; parts.Add(line.Substring(i + 1, e - i - 1)); i = e + 1; continue; }
+            int end = i; while (end < line.Length && !char.IsWhiteSpace(line[end])) end++;
+            parts.Add(line.Substring(i, end - i)); i = end;
+        }
+        return parts.ToArray();
+    }
+
+    static void Need(string[] w, int n) { if (w.Length < n) throw new ArgumentException(w[0] + " needs " + (n - 1) + " argument(s)"); }
+    static float Num(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
+    static T Parse<T>(string s) where T : struct { return (T)Enum.Parse(typeof(T), s, true); }
+    static Exception Inner(Exception e) { while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException; return e; }
+}

@@ -1,0 +1,89 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Traffic of a multiplayer game. Every car drives a fixed loop as a function of gameTime, so both players meet
+/// the same cars at the same place and a recorded crash names its car by index (aiControllers[AIIndex]).
+/// Car i keeps to lane i % lanePositions.Length (plus multiplayerXOffset) at its minSpeed, starts at
+/// multiplayerPositionMin and repeats every (multiplayerPositionMax - multiplayerPositionMin) units; the repeat
+/// shown is the one from a quarter loop behind the player to three quarters ahead, and multiplayerOffset counts it.
+/// </summary>
+public class MultiPlayerTrafficController : TrafficController
+{
+	// AIController's factor from speed to world units per second.
+	private const float speedFactor = 0.4f;
+
+	[NonSerialized]
+	public AIController[] aiControllers;
+
+	private CarController carController;
+
+	void Start()
+	{
+		carController = GameController.carController;
+
+		aiControllers = new AIController[transform.childCount];
+		for(int i = 0; i < transform.childCount; i++)
+		{
+			AIController ai = transform.GetChild(i).GetComponent<AIController>();
+			ai.multiplayerIndex = i;
+			ai.trafficController = this;
+			ai.setup();
+
+			int laneIndex = i % lanePositions.Length;
+			ai.currentLaneIndex = laneIndex;
+			ai.targetLaneIndex = laneIndex;
+			ai.nextLanePosition = lanePositions[laneIndex] + ai.multiplayerXOffset;
+			ai.trafficSpeed = 1f;
+			ai.trafficMobility = 0f;
+			ai.setProperties(true);
+			ai.multiplayerOffset = int.MinValue;
+			ai.isActive = true;
+
+			activeAI.Add(ai);
+			aiControllers[i] = ai;
+		}
+
+		LateUpdate();
+	}
+
+	// Cars are never taken off the road here: each one keeps its loop.
+	public override void makeReusable(AIController ai)
+	{
+	}
+
+	void LateUpdate()
+	{
+		// The loops start when the countdown ends.
+		float loopTime = GameController.gameStatus == GameStatus.STARTING ? 0f : Mathf.Max(GameController.gameTime, 0f);
+		float playerDistance = carController.totalDistance + carController.carTransform.position.z;
+
+		for(int i = 0; i < aiControllers.Length; i++)
+		{
+			AIController ai = aiControllers[i];
+			float loopLength = ai.multiplayerPositionMax - ai.multiplayerPositionMin;
+			float firstPosition = ai.multiplayerPositionMin + ai.minSpeed * speedFactor * loopTime;
+			int repeat = Mathf.CeilToInt((playerDistance - loopLength * 0.25f - firstPosition) / loopLength);
+
+			if(repeat != ai.multiplayerOffset)
+			{
+				// A new repeat of the car comes into view: whole and scoring again.
+				ai.multiplayerOffset = repeat;
+				ai.isCrashed = false;
+				ai.isColliderEnabled = true;
+				ai.canGiveScore = true;
+			}
+
+			if(ai.isCrashed)
+			{
+				// A crashed car leaves its loop and coasts to a stop where it was hit.
+				ai.speed = Mathf.Max(ai.speed - Time.deltaTime * 100f, 0f);
+				continue;
+			}
+
+			ai.speed = ai.minSpeed;
+			ai.aiTransform.position = new Vector3(ai.nextLanePosition, 0f, firstPosition + repeat * loopLength - carController.totalDistance);
+		}
+	}
+}
