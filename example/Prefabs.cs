@@ -155,10 +155,11 @@ public static class Prefabs
         ai.halfLength = halfLength; ai.halfWidth = halfWidth; ai.skidAngle = 12f;
         ai.hornType = AudioType.HIT;
         ai.availableColors = paints;
-        Transform body = Build.Go("body", go.transform).transform;
-        ai.bodyObjs = new[] { body };
         Material paint = Build.Mat(name + "_paint", "Traffic/Body");
-        ai.renderers = new[] { Build.Mesh("hull", body, "Traffic/Body", 0, 0.7f, 0, paint), Build.Mesh("doors", body, "Traffic/Body", 0, 0.6f, 0, paint),
+        MeshRenderer hull = Build.Mesh("body", go.transform, "Traffic/Body", 0, 0, 0, paint);
+        Transform body = hull.transform;
+        ai.bodyObjs = new[] { body };
+        ai.renderers = new[] { hull, Build.Mesh("doors", body, "Traffic/Body", 0, 0.6f, 0, paint),
                                Build.Mesh("roof", body, "Traffic/Body", 0, 1.3f, 0, paint), Build.Mesh("glass", body, "Traffic/Glass", 0, 1.1f, 0) };
         ai.blinkerLeft = Build.Mesh("blinker_left", body, "Traffic/Light", -halfWidth, 0.7f, -halfLength);
         ai.blinkerRight = Build.Mesh("blinker_right", body, "Traffic/Light", halfWidth, 0.7f, -halfLength);

@@ -45,12 +45,17 @@ public static class Program
         return 0;
     }
 
-    // No input: boot the loader and run until the main menu is up, then show it.
+    // No input: boot the loader and run until the main menu is up, then show it. On a first run the intro plays
+    // as a player would take it: the controls tutorial is closed and the gas held until the ride ends.
     static void Boot()
     {
         Execute("load loader");
-        Type menu = FindType("MenuController");
-        bool up = Host.RunUntil(() => { FlushErrors(); return menu != null && Object.FindObjectOfType(menu) != null; }, 300f);
+        bool up = Host.RunUntil(() => {
+            FlushErrors();
+            if (Object.FindObjectOfType<TutorialController>() != null && TutorialController.isOpen) TutorialController.closeActiveTutorial();
+            Host.SetKey(KeyCode.UpArrow, Application.loadedLevelName == "scenario");
+            return Object.FindObjectOfType<MenuController>() != null;
+        }, 300f);
         FlushErrors();
         Console.WriteLine(up ? "menu is up after " + Time.realtimeSinceStartup.ToString("0.0") + " s" : "menu not up after 300 s");
         if (up) Execute("show MenuController");
@@ -98,7 +103,7 @@ public static class Program
         object result;
         try { result = method.Invoke(target, values); } catch (TargetInvocationException e) { throw e.InnerException; }
         if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
-        else if (method.ReturnType != typeof(void)) Console.WriteLine(w[1] + " = " + Format(result));
+        else if (method.ReturnType != typeof(void)) Console.WriteLine(w[1] + " = " + (result is Object o && o != null ? o.GetType().Name + " " + o.name : Format(result)));
     }
 
     static object Arg(string s, Type t)

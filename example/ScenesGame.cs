@@ -469,9 +469,10 @@ static class GameParts
     // ---- scenario scene ----
     public static void Scenario()
     {
-        Common s = Shared();
+        // Created first, so its Start (player car, hidden controls) runs before the other scripts' Start.
         GameObject go = Build.Go("Scenario", (Transform)null);
         ScenarioController sc = Build.Add<ScenarioController>(go);
+        Common s = Shared();
         sc.inGameController = s.hud;
         sc.soundController = s.sound;
         sc.cameraController = s.cam;

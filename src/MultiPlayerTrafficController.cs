@@ -19,33 +19,42 @@ public class MultiPlayerTrafficController : TrafficController
 
 	private CarController carController;
 
-	void Start()
+	void Awake()
 	{
-		carController = GameController.carController;
-
 		aiControllers = new AIController[transform.childCount];
 		for(int i = 0; i < transform.childCount; i++)
 		{
-			AIController ai = transform.GetChild(i).GetComponent<AIController>();
-			ai.multiplayerIndex = i;
-			ai.trafficController = this;
-			ai.setup();
+			aiControllers[i] = transform.GetChild(i).GetComponent<AIController>();
+			aiControllers[i].multiplayerIndex = i;
+		}
+	}
 
+	// Runs once TrafficController.Start has set the cars up: none is left in the spawn pools, and every car
+	// drives its loop.
+	void takeOverCars()
+	{
+		carController = GameController.carController;
+		usableNormalAI.Clear();
+		usableSportAI.Clear();
+		usablePoliceAI.Clear();
+		usableRacerAI.Clear();
+		activeAI.Clear();
+
+		for(int i = 0; i < aiControllers.Length; i++)
+		{
+			AIController ai = aiControllers[i];
 			int laneIndex = i % lanePositions.Length;
 			ai.currentLaneIndex = laneIndex;
 			ai.targetLaneIndex = laneIndex;
 			ai.nextLanePosition = lanePositions[laneIndex] + ai.multiplayerXOffset;
 			ai.trafficSpeed = 1f;
 			ai.trafficMobility = 0f;
+			ai.actionMode = false;
 			ai.setProperties(true);
 			ai.multiplayerOffset = int.MinValue;
 			ai.isActive = true;
-
 			activeAI.Add(ai);
-			aiControllers[i] = ai;
 		}
-
-		LateUpdate();
 	}
 
 	// Cars are never taken off the road here: each one keeps its loop.
@@ -55,6 +64,11 @@ public class MultiPlayerTrafficController : TrafficController
 
 	void LateUpdate()
 	{
+		if(carController == null)
+		{
+			takeOverCars();
+		}
+
 		// The loops start when the countdown ends.
 		float loopTime = GameController.gameStatus == GameStatus.STARTING ? 0f : Mathf.Max(GameController.gameTime, 0f);
 		float playerDistance = carController.totalDistance + carController.carTransform.position.z;

@@ -50,9 +50,16 @@ namespace GarnodorTools.MultiplayerData
             this.events = events;
         }
 
-        public bool HasIngameDataLeft { get { return nextEvent < events.Count; } }
+        public bool HasIngameDataLeft { get { return nextEvent < events.Count && !isHeldBack(events[nextEvent].Time); } }
 
-        public bool HasPositionDataLeft { get { return nextPosition < positions.Count; } }
+        public bool HasPositionDataLeft { get { return nextPosition < positions.Count && !isHeldBack(positions[nextPosition].Time); } }
+
+        // gameTime restarts at 0 when the countdown ends, so data recorded from then on (time 0 and later) is
+        // held back while this game's countdown runs.
+        private bool isHeldBack(float time)
+        {
+            return time >= 0 && GameController.gameStatus == GameStatus.STARTING;
+        }
 
         public IngameData GetNextIngameData()
         {

@@ -192,6 +192,17 @@ public class MultiplayerConnection
                 positions.Add(new CarPositionData { Time = saved.Positions[i], PosX = saved.Positions[i + 1], PosZ = saved.Positions[i + 2],
                     RotationX = saved.Positions[i + 3], Score = saved.Positions[i + 4] });
             }
+            // The samples before the recorded clock's last restart were taken during the countdown: they are put
+            // before 0 on the clock that starts at GO (CarController does not move the opponent on them).
+            int go = 0;
+            for (int i = 1; i < positions.Count; i++)
+            {
+                if (positions[i].Time < positions[i - 1].Time) go = i;
+            }
+            for (int i = 0; i < go; i++)
+            {
+                positions[i].Time -= positions[go - 1].Time + 0.1f;
+            }
             foreach (float[] e in saved.Events)
             {
                 if (e[0] == 1) events.Add(new IngameDataCrash(e[1], (int)e[2], (CollisionType)(int)e[3], e[4] != 0));

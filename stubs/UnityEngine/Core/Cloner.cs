@@ -33,7 +33,7 @@ namespace UnityEngine {
         static GameObject CloneTree(Transform src, Transform parent, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> created) {
             GameObject sg = src.gameObject;
             GameObject g = new GameObject(sg.name, src is RectTransform);
-            g.m_Active = sg.m_Active; g.tag = sg.tag; g.layer = sg.layer; g.isStatic = sg.isStatic;
+            g.m_Active = sg.m_Active; g.tag = sg.tag; g.isStatic = sg.isStatic;
             g.transform.CopyFrom(src);
             if ((object)parent != null) { g.transform.m_Parent = parent; parent.children.Add(g.transform); }
             map[sg] = g; map[src] = g.transform;

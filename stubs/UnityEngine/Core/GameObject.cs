@@ -8,7 +8,6 @@ namespace UnityEngine {
         internal bool m_Active = true, isAsset, dontDestroyOnLoad;
         internal int order;
         public bool isStatic { get; set; }
-        public int layer { get; set; }
         public string tag { get; set; }
 
         public GameObject() : this("New Game Object") { }
@@ -33,7 +32,6 @@ namespace UnityEngine {
             m_Active = value;
             Engine.RefreshTree(transform);
         }
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type) {
@@ -55,9 +53,6 @@ namespace UnityEngine {
             foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public T[] GetComponents<T>() where T : Component { return Cast<T>(GetComponents(typeof(T))); }
-        public Component[] GetComponents(Type type) { return components.FindAll(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray(); }
-        public T GetComponentInChildren<T>() where T : Component { T[] all = GetComponentsInChildren<T>(false); return all.Length > 0 ? all[0] : null; }
         public T[] GetComponentsInChildren<T>() where T : Component { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return Cast<T>(GetComponentsInChildren(typeof(T), includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) {
@@ -75,16 +70,5 @@ namespace UnityEngine {
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
-
-        public static GameObject Find(string name) {
-            foreach (GameObject go in Engine.SceneObjects())
-                if (go.activeInHierarchy && (object)go.transform.m_Parent == null) {
-                    if (go.name == name) return go;
-                    int slash = name.IndexOf('/');
-                    if (slash > 0 && go.name == name.Substring(0, slash)) { Transform t = go.transform.Find(name.Substring(slash + 1)); if ((object)t != null) return t.m_GameObject; }
-                }
-            foreach (GameObject go in Engine.SceneObjects()) if (go.activeInHierarchy && go.name == name) return go;
-            return null;
-        }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine {
             get { Component c = this as Component; return (object)c != null && (object)c.m_GameObject != null ? c.m_GameObject.name : m_Name; }
             set { Component c = this as Component; if ((object)c != null && (object)c.m_GameObject != null) c.m_GameObject.name = value; else m_Name = value; }
         }
-        public int GetInstanceID() { return id; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return id; }
         public override bool Equals(object other) { Object o = other as Object; return (other == null || o != null) && this == o; }
@@ -38,19 +37,12 @@ namespace UnityEngine {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             return Cloner.Instantiate(original);
         }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            Object o = Instantiate(original);
-            GameObject go = o as GameObject; if ((object)go == null && o is Component) go = ((Component)o).gameObject;
-            if ((object)go != null) { go.transform.position = position; go.transform.rotation = rotation; }
-            return o;
-        }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object FindObjectOfType(Type type) {
             foreach (Object o in Engine.FindAll(type)) return o;
             return null;
         }
-        public static T[] FindObjectsOfType<T>() where T : Object { return new List<T>(Engine.FindAll<T>()).ToArray(); }
         public static Object[] FindObjectsOfType(Type type) { return new List<Object>(Engine.FindAll(type)).ToArray(); }
     }
 }

@@ -10,21 +10,18 @@ namespace UnityEngine {
         public static float deltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
         public static int captureFramerate { get; set; }
-        public static float fixedDeltaTime { get; set; }
         public static float timeScale { get { return m_TimeScale; } set { m_TimeScale = Math.Max(0f, value); } }
         internal static void Advance(float dt) {
-            unscaledDeltaTime = dt; unscaledTime += dt; realtimeSinceStartup += dt;
+            unscaledDeltaTime = dt; realtimeSinceStartup += dt;
             deltaTime = dt * m_TimeScale; time += deltaTime; frameCount++;
         }
         internal static void Reset() {
-            m_TimeScale = 1f; deltaTime = time = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = 0f;
-            frameCount = 0; captureFramerate = 0; fixedDeltaTime = 0.02f;
+            m_TimeScale = 1f; deltaTime = time = unscaledDeltaTime = realtimeSinceStartup = 0f;
+            frameCount = 0; captureFramerate = 0;
         }
-        static Time() { fixedDeltaTime = 0.02f; }
     }
 
     public sealed class Screen {
@@ -101,23 +98,13 @@ namespace UnityEngine {
             Host.loaded[path] = o;
             return o;
         }
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-        public static Object Load(string path, Type systemTypeInstance) { Object o = Load(path); return systemTypeInstance.IsInstanceOfType(o) ? o : null; }
     }
 
     public sealed class Debug {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     // Xorshift128 generator, seedable through Random.seed as in Unity 4.x.
@@ -138,14 +125,11 @@ namespace UnityEngine {
             s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
             return s3;
         }
-        public static float value { get { return (Next() & 0x7FFFFF) / (float)0x7FFFFF; } }
+        static float value { get { return (Next() & 0x7FFFFF) / (float)0x7FFFFF; } }
         public static float Range(float min, float max) { return min + (max - min) * value; }
         public static int Range(int min, int max) {
             if (min == max) return min;
             return max > min ? min + (int)(Next() % (uint)(max - min)) : min - (int)(Next() % (uint)(min - max));
-        }
-        public static Vector2 insideUnitCircle {
-            get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
         }
     }
 }

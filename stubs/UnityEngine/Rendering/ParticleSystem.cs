@@ -5,7 +5,6 @@ namespace UnityEngine {
         public float emissionRate { get; set; } = 10f;
         public float startSpeed { get; set; } = 5f;
         public bool isPlaying { get { return m_Playing; } }
-        public bool isStopped { get { return !m_Playing; } }
         public void Play() { Play(true); }
         public void Play(bool withChildren) { SetPlaying(true, withChildren); }
         public void Stop() { Stop(true); }

@@ -14,7 +14,6 @@ namespace UnityEngine {
     public sealed class LightProbes : Object { }
     public sealed class LightmapData {
         public Texture2D lightmapFar { get; set; }
-        public Texture2D lightmapNear { get; set; }
     }
     public sealed class LightmapSettings : Object {
         public static LightmapData[] lightmaps { get; set; } = new LightmapData[0];
@@ -25,7 +24,6 @@ namespace UnityEngine {
     public sealed class QualitySettings : Object {
         static int s_Level;
         public static void SetQualityLevel(int index) { s_Level = index; }
-        public static int GetQualityLevel() { return s_Level; }
     }
 
     public sealed class Gizmos {

@@ -6,9 +6,7 @@ namespace UnityEngine.EventSystems {
         public virtual bool IsActive() { return enabled && gameObject.activeInHierarchy; }
     }
 
-    public class EventSystem : UIBehaviour {
-        public static EventSystem current { get; set; }
-    }
+    public class EventSystem : UIBehaviour { }
 
     public class BaseEventData {
         public BaseEventData(EventSystem eventSystem) { }
@@ -18,7 +16,6 @@ namespace UnityEngine.EventSystems {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
     }
 
     public interface IEventSystemHandler { }

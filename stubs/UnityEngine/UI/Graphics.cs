@@ -5,7 +5,6 @@ namespace UnityEngine {
     public struct UIVertex {
         public Vector3 position;
         public Color32 color;
-        public Vector2 uv0;
     }
 
     public sealed class CanvasGroup : Component {

@@ -1,39 +1,50 @@
 // Stand-in for the Unity engine (UnityEngine 4.6 API): ScrollRect, Shadow, LayoutElement (values kept; ScrollRect drags move its normalized position).
 using UnityEngine.EventSystems;
 namespace UnityEngine.UI {
-    // The normalized position is kept as state; setting it also shifts content.anchoredPosition over the scrollable
-    // width (content wider than this rect, left-aligned at 0). Drags move it; after a drag, inertia decays the velocity
-    // with decelerationRate on unscaled time, clamped to 0..1. Pointer deltas are taken as canvas units.
+    // Normalized positions come from the content's rect against this rect (content a direct child, unscaled), as Unity
+    // computes them; setting one moves the content. Drags move the content (clamped to its bounds); after a drag, inertia
+    // decays the velocity with decelerationRate on unscaled time. Pointer deltas are taken as canvas units.
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler {
         public RectTransform content;
         public bool horizontal = true;
         public bool vertical = true;
         public bool inertia = true;
         public float decelerationRate = 0.135f;
-        float m_H, m_V;
         bool m_Dragging;
         Vector2 m_Velocity, m_DragMoved;
         public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-        float Hidden(int axis) {
-            RectTransform view = transform as RectTransform;
-            if (content == null || view == null) return 0f;
-            return axis == 0 ? content.rect.width - view.rect.width : content.rect.height - view.rect.height;
+        public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
+        public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(1, value); } }
+        Rect View { get { RectTransform v = transform as RectTransform; return v != null ? v.rect : new Rect(0f, 0f, 0f, 0f); } }
+        float ContentMin(int axis) { Rect r = content.rect; return axis == 0 ? content.localPosition.x + r.x : content.localPosition.y + r.y; }
+        float Hidden(int axis) { Rect r = content.rect, v = View; return axis == 0 ? r.width - v.width : r.height - v.height; }
+        float GetNormalized(int axis) {
+            if (content == null) return 0f;
+            float viewMin = axis == 0 ? View.x : View.y, hidden = Hidden(axis);
+            if (hidden <= 0f) return viewMin > ContentMin(axis) ? 1f : 0f;
+            return (viewMin - ContentMin(axis)) / hidden;
         }
-        public float horizontalNormalizedPosition { get { return m_H; } set { m_H = value; Place(); } }
-        public float verticalNormalizedPosition { get { return m_V; } set { m_V = value; Place(); } }
-        void Place() {
+        void SetNormalized(int axis, float value) {
             if (content == null) return;
-            float hx = Mathf.Max(Hidden(0), 0f), hy = Mathf.Max(Hidden(1), 0f);
-            content.anchoredPosition = new Vector2(-m_H * hx, -m_V * hy);
+            float viewMin = axis == 0 ? View.x : View.y;
+            Shift(axis, viewMin - value * Hidden(axis) - ContentMin(axis));
         }
-        // Moves the content by d units; returns the units actually moved.
+        void Shift(int axis, float d) {
+            Vector3 p = content.localPosition;
+            if (axis == 0) p.x += d; else p.y += d;
+            content.localPosition = p;
+        }
+        // Moves the content by d, kept inside its scroll range; returns the distance actually moved.
         Vector2 Move(Vector2 d) {
-            float hx = Hidden(0), hy = Hidden(1);
-            float oh = m_H, ov = m_V;
-            if (horizontal && hx > 0f) m_H = Mathf.Clamp01(m_H - d.x / hx);
-            if (vertical && hy > 0f) m_V = Mathf.Clamp01(m_V - d.y / hy);
-            Place();
-            return new Vector2((oh - m_H) * Mathf.Max(hx, 0f), (ov - m_V) * Mathf.Max(hy, 0f));
+            Vector2 moved = Vector2.zero;
+            for (int axis = 0; axis < 2; axis++) {
+                if (content == null || !(axis == 0 ? horizontal : vertical)) continue;
+                float hidden = Mathf.Max(Hidden(axis), 0f), viewMin = axis == 0 ? View.x : View.y;
+                float min = ContentMin(axis), target = Mathf.Clamp(min + (axis == 0 ? d.x : d.y), viewMin - hidden, viewMin);
+                Shift(axis, target - min);
+                if (axis == 0) moved.x = target - min; else moved.y = target - min;
+            }
+            return moved;
         }
         public virtual void OnBeginDrag(PointerEventData eventData) { m_Dragging = true; m_Velocity = Vector2.zero; }
         public virtual void OnDrag(PointerEventData eventData) { m_DragMoved += Move(eventData.delta); }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine 4.6 API): Selectable, Button, Toggle, ToggleGroup, Slider (values and onValueChanged/onClick events).
+// Stand-in for the Unity engine (UnityEngine 4.6 API): Selectable, Toggle, ToggleGroup, Slider (values and onValueChanged events).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -6,12 +6,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI {
     public class Selectable : UIBehaviour {
         public bool interactable { get; set; } = true;
-    }
-
-    public class Button : Selectable {
-        [Serializable] public class ButtonClickedEvent : UnityEvent { }
-        ButtonClickedEvent m_OnClick;
-        public ButtonClickedEvent onClick { get { if (m_OnClick == null) m_OnClick = new ButtonClickedEvent(); return m_OnClick; } set { m_OnClick = value; } }
     }
 
     // Setting isOn to a new value turns the other toggles of its group off (their events first), then raises onValueChanged.
