@@ -948,7 +948,7 @@ public class GameController : MonoBehaviour
                 // TargetDistance is in thousands of units; for example, 2 gives a finish at z
                 // 2000. The check also runs while STARTING, and after it sets GAMEOVER it does not
                 // fire again.
-                if (carController.getDistance() > MultiplayerConnection.SelectedRoomType.TargetDistance * 1000)
+                if (carController.getDistance() > MultiplayerConnection.SelectedRoomType.TargetDistance)
                 {
                     recordTargetFinished();
 

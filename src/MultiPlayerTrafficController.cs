@@ -87,12 +87,20 @@ public class MultiPlayerTrafficController : TrafficController
 				ai.isCrashed = false;
 				ai.isColliderEnabled = true;
 				ai.canGiveScore = true;
+				ai.yRotation = 0f;
+				ai.currentBlinkDuration = 0f;
+				ai.totalBlinkDuration = 0f;
+				ai.switchSignals(false);
+				ai.aiTransform.rotation = Quaternion.identity;
+				for(int j = 0; j < ai.renderers.Length; j++)
+				{
+					ai.renderers[j].enabled = true;
+				}
 			}
 
+			// A crashed car leaves its loop: AIController stops it where it was hit.
 			if(ai.isCrashed)
 			{
-				// A crashed car leaves its loop and coasts to a stop where it was hit.
-				ai.speed = Mathf.Max(ai.speed - Time.deltaTime * 100f, 0f);
 				continue;
 			}
 
