@@ -41,26 +41,21 @@ static class GameParts
         return i;
     }
 
-    // Fills the blank references of a screen under its container, then makes every object below root a UI object.
+    // Fills the blank references of a screen under its container, then gives every graphic below it a RectTransform.
     static T Filled<T>(T c, Transform holder) where T : Component
     {
         Build.Fill(c, holder);
-        Rects(c.gameObject);
+        foreach (Graphic g in c.GetComponentsInChildren<Graphic>(true))
+            if (!(g.transform is RectTransform)) g.gameObject.AddComponent<RectTransform>();
         return c;
     }
 
-    static void Rects(GameObject root)
-    {
-        foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
-            if (!(t is RectTransform)) t.gameObject.AddComponent<RectTransform>();
-    }
-
     // A screen object (always active, so FindObjectOfType finds it) with a hidden "container" child.
-    static T Panel<T>(string name, Transform canvas, out GameObject container, bool shown = false) where T : Component
+    static T Panel<T>(string name, Transform canvas, out GameObject container) where T : Component
     {
         GameObject go = UI(name, canvas);
         T c = go.AddComponent<T>();
-        container = UI("container", go.transform, shown);
+        container = UI("container", go.transform, false);
         return c;
     }
 
