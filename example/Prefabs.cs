@@ -132,7 +132,8 @@ public static class Prefabs
         AI(t, "bus", AIType.NORMAL, 1, 60, 110, 5.5f, 1.25f, paints);
         for (int k = 0; k < 3; k++) AI(t, "sport_" + k, AIType.SPORT, 3, 160, 220 + 20 * k, 2.1f, 0.9f, paints);
         for (int k = 0; k < 6; k++) AI(t, "police_" + (k / 2 + 1) + (k % 2 == 0 ? "a" : "b"), AIType.POLICE, k / 2 + 1, 150, 210 + 30 * (k / 2), 2.3f, 0.95f, new Color[0]);
-        foreach (string name in racerVehicles) AI(t, name, AIType.RACER, 3, 140, 290, 1.05f, 0.4f, new Color[0]);
+        // Racers differ in speed, so they do not stay tied side by side.
+        for (int k = 0; k < racerVehicles.Length; k++) AI(t, racerVehicles[k], AIType.RACER, 3, 140 + 10 * k, 290 - 15 * k, 1.05f, 0.4f, new Color[0]);
         return root;
     }
 

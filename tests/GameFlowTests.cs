@@ -1,33 +1,299 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using GarnodorTools;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
+
+// Starts a game as the map screen does (mode saved in DataController), tutorials already seen, gas held.
+static class Play
+{
+    public static void Game(GameType type, Action before = null)
+    {
+        Sim.Game(type, () => {
+            DataController d = DataController.instance;
+            d.shouldDisplayTutorialForHighSpeed = d.shouldDisplayTutorialForFrontLift = d.shouldDisplayTutorialForNitro = false;
+            if (before != null) before();
+        });
+        Host.SetKey(KeyCode.UpArrow, true);
+    }
+
+    public static void Race(int map, int race)
+    {
+        Game(GameType.Racing, () => {
+            RacingController.instance.currentRacingType = RacingType.NormalRacing;
+            RacingController.instance.setCurrentMap(map);
+            RacingController.instance.currentMap.currentRaceId = race;
+        });
+    }
+
+    // Places the race's AI racers at those z (the example's racers drive alike, so left alone they tie).
+    public static void Spread(params float[] z)
+    {
+        RaceData race = RacingController.instance.currentRace;
+        for (int i = 0; i < z.Length; i++) MoveTo(RacingController.instance.getAiControllerForRacer(race.racers[i]).aiTransform, z[i]);
+    }
+
+    public static CarController Car { get { return GameController.carController; } }
+
+    public static void MoveTo(Transform t, float z)
+    {
+        t.position = new Vector3(t.position.x, t.position.y, z);
+    }
+
+    // A crash that the extra-life offer answers with a decline: the run ends.
+    public static void EndRun()
+    {
+        GameController.instance.playerMadeCrash(CollisionType.BACK);
+        if (ExtraLifeUIController.isOpen) ExtraLifeUIController.instance.buttonDeclineClicked();
+        Host.Run(3.5f);
+        Assert.True(GameOverController.isOpen);
+    }
+
+    // The PGS stand-in keeps scores and achievements for the whole process; a test of one run starts from none.
+    public static void FreshPGS()
+    {
+        foreach (string f in new[] { "scores", "events", "achievements" }) {
+            object v = typeof(PGS).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            v.GetType().GetMethod("Clear").Invoke(v, null);
+        }
+        Achievements.pendingAchievements = null;
+    }
+}
 
 public class GameFlowTests
 {
-    ITestOutputHelper o;
-    public GameFlowTests(ITestOutputHelper o) { this.o = o; }
-
+    // J14 crash, extra life and continue: the offer after a crash; a ticket continues the ride, declining or no ticket ends it.
     [Fact]
-    public void Probe()
+    public void ACrashOffersToContinueForATicketOrEndsTheRun()
     {
-        Sim.Boot();
-        DataController.shouldDisplayScenarioVideo = false;
-        DataController.instance.selectedGameType = GameType.Police;
-        DataController.instance.shouldDisplayTutorialForHighSpeed = false;
-        DataController.instance.shouldDisplayTutorialForFrontLift = false;
-        DataController.instance.shouldDisplayTutorialForNitro = false;
+        Play.Game(GameType.Missions, () => DataController.instance.tickets = 2);
+        Host.Run(2f);
+        GameController.instance.playerMadeCrash(CollisionType.BACK);
+        Assert.True(ExtraLifeUIController.isOpen);
+        ExtraLifeUIController.instance.buttonContinueClicked();
+        Host.Run(4f);
+        float z = Play.Car.getPosition().z;
+        Host.Run(2f);
+        Assert.True(Play.Car.getPosition().z > z + 10);
+        Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
+        Assert.False(GameOverController.isOpen);
+        Host.ReloadPlayerPrefs();
+        Assert.Equal(1, DataController.instance.tickets);
+
+        foreach (bool decline in new[] { true, false }) {
+            Play.Game(GameType.Missions, () => DataController.instance.tickets = decline ? 1 : 0);
+            GameController.instance.playerMadeCrash(CollisionType.LEFT);
+            Assert.True(ExtraLifeUIController.isOpen);
+            if (decline) ExtraLifeUIController.instance.buttonDeclineClicked();
+            else ExtraLifeUIController.instance.buttonContinueClicked();
+            Host.Run(2.5f);
+            Assert.True(GameOverController.isOpen);
+            Assert.Equal(decline ? 1 : 0, DataController.instance.tickets);
+        }
+        Sim.NoErrors();
+    }
+
+    // J15 pause, resume, restart, settings, leaderboards: the pause screen freezes the game, resume counts down, restart asks first.
+    [Fact]
+    public void PauseResumeRestartSettingsAndLeaderboards()
+    {
+        Play.Game(GameType.Missions);
+        Host.Run(3f);
+        InputController input = InputController.instance;
+        input.pauseClicked();
+        Assert.True(PauseController.isOpen);
+        Assert.Equal(0f, Time.timeScale);
+        float z = Play.Car.getPosition().z;
+        Host.Run(1f);
+        Assert.Equal(z, Play.Car.getPosition().z);
+        input.resumeClicked();
+        Assert.False(PauseController.isOpen);
+        Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME && Time.timeScale == 1, 5f));
+
+        input.pauseClicked();
+        input.restartClicked();
+        Assert.True(PopupController.instance.container.activeSelf);
+        Assert.Equal(I2.Loc.ScriptLocalization.areyousuretorestart, PopupController.instance.message.text);
+        PopupController.instance.buttonClicked(1);
+        Assert.False(PauseController.isOpen);
+        Assert.True(Play.Car.getDistance() < 0.01f);
+        Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 5f));
+
+        input.settingsClicked();
+        Assert.True(SettingsController.isOpen);
+        input.highScoresClicked();
+        Assert.True(PGS.IsSignedIn);
+        Sim.NoErrors();
+    }
+
+    // J15 home, garage, next (issue 10.5: Next in a multiplayer game does not throw and goes to the map).
+    [Fact]
+    public void HomeGarageAndNextGoBackToTheirMenuScreens()
+    {
+        Play.Game(GameType.Missions);
+        InputController.instance.homeClicked();
+        Host.Run(0.5f);
+        Assert.Equal("mainmenu", Application.loadedLevelName);
+        Assert.Equal(MenuState.PLAYNOWSCREEN, MenuController.menuState);
+
+        Play.Game(GameType.Missions);
+        InputController.instance.garageClicked();
+        Host.Run(0.5f);
+        Assert.Equal("mainmenu", Application.loadedLevelName);
+        Assert.True(GarageController.instance.container.activeSelf);
+
+        Play.Game(GameType.Multiplayer, () => MultiplayerConnection.JoinRoom(0));
+        InputController.instance.nextClicked();
+        Sim.NoErrors();
+        Host.Run(0.5f);
+        Assert.Equal("mainmenu", Application.loadedLevelName);
+        Assert.Equal(MenuState.MODESELECT, MenuController.menuState);
+        Assert.True(MapController.instance.containerGO.activeSelf);
+        Sim.NoErrors();
+    }
+
+    // J16 game-over coins, XP and high scores (issue 10.2 "1,234C" labels; issue 10.6 distance leaderboard).
+    [Fact]
+    public void GameOverPaysCoinsAndXPAndSavesTheHighScore()
+    {
+        Play.Game(GameType.Missions);
+        PGS.SignIn();
+        Play.FreshPGS();
+        Host.Run(8f);
+        GameController.selfScore = 99999;
+        Play.EndRun();
+        GameOverController g = GameOverController.instance;
+        int total = (int)(GameController.getFinalScore() * 0.01f) + GameController.getFinalTotalCoins();
+        Assert.True(total >= 1000);
+        Assert.Equal("999C", g.scoreCoinsLabel.text);
+        Assert.Equal(total.ToString("N0") + "C", g.totalCoinsLabel.text);
+        Assert.Matches(@"^\d{1,3}(,\d{3})+C$", g.totalCoinsLabel.text);
+        Assert.Equal("+3329X", g.levelXPLabel.text);
+        Assert.Equal((long)(GameController.getFinalDistance() * 100), PGS.Scores["YOUR_LEADERBOARD_ID_DISTANCE"]);
+        Assert.True(PGS.Scores["YOUR_LEADERBOARD_ID_DISTANCE"] > 0);
+        Host.ReloadPlayerPrefs();
+        Assert.Equal(total, DataController.instance.coins);
+        Assert.Equal(3329, DataController.instance.playerXP);
+        Assert.Equal(99999, DataController.instance.highscore);
+        Sim.NoErrors();
+    }
+
+    // J17 achievements (issue 8): a signed-in player's game over submits the run's scores and unlocks its achievements.
+    [Fact]
+    public void GameOverSubmitsScoresAndUnlocksAchievements()
+    {
+        Play.Game(GameType.Missions);
+        PGS.SignIn();
+        Play.FreshPGS();
+        Host.Run(3f);
+        GameController.selfScore = 60000;
+        Play.EndRun();
+        Assert.Equal(60000, PGS.Scores["YOUR_LEADERBOARD_ID_SCORE"]);
+        Assert.Equal((long)GameController.getFinalMaxSpeed(), PGS.Scores["YOUR_LEADERBOARD_ID_SPEED"]);
+        Assert.Contains("YOUR_ACHIEVEMENT_ID_SPENDY", PGS.Achievements);
+        Assert.Contains("YOUR_ACHIEVEMENT_ID_MILLIONAIRE", PGS.Achievements);
+        Assert.DoesNotContain("YOUR_ACHIEVEMENT_ID_100K", PGS.Achievements);
+        Assert.DoesNotContain("YOUR_ACHIEVEMENT_ID_DISTANCE_GOOD", PGS.Achievements);
+        Sim.NoErrors();
+    }
+
+    // J18 racing mode to a win: the player crosses the finish first; wins + 1, the next race opens, the prize is paid.
+    [Fact]
+    public void AMapRaceWonAndLost()
+    {
+        Play.Race(0, 0);
+        Host.Run(2f);
+        Play.Spread(1000, 900);
+        Play.MoveTo(Play.Car.transform, 2100);
+        Host.Run(1.5f);
+        RacingUIController r = RacingUIController.instance;
+        Assert.True(RacingUIController.isWin);
+        Assert.True(r.winnerLabel.activeSelf);
+        r.buttonContinueClicked();
+        Host.Run(2f);
+        Assert.True(GameOverController.isOpen);
+        Host.ReloadPlayerPrefs();
+        Assert.Equal(1, DataController.instance.wins);
+        Assert.Equal(1, RacingController.instance.currentMap.lastRaceId);
+        Assert.True(DataController.instance.coins >= 500);
+
+        // A racer reaches the finish before the player: lost, no progress.
+        Play.Race(0, 0);
+        Host.Run(2f);
+        Play.Spread(2200, 900);
+        Host.Step();
+        Play.MoveTo(Play.Car.transform, 2050);
+        Host.Run(1.5f);
+        Assert.False(RacingUIController.isWin);
+        Assert.True(r != RacingUIController.instance && RacingUIController.instance.loserLabel.activeSelf);
+        Host.ReloadPlayerPrefs();
+        Assert.Equal(0, DataController.instance.wins);
+        Assert.Equal(0, RacingController.instance.currentMap.lastRaceId);
+        Sim.NoErrors();
+    }
+
+    // J19 police mode: a police car left 150 behind is reused and counted; the police HUD shows distance and count.
+    [Fact]
+    public void APoliceCarLeftBehindIsEliminatedAndShownOnTheHud()
+    {
+        Play.Game(GameType.Police);
+        TrafficController traffic = TrafficController.instance;
+        Func<AIController> police = () => traffic.activeAI.FirstOrDefault(a => a.type == AIType.POLICE);
+        Assert.True(Host.RunUntil(() => police() != null, 30f));
+        AIController cop = police();
+        PoliceUIController hud = Sim.Find<PoliceUIController>();
+        Assert.True(hud.container.activeSelf);
+        Play.MoveTo(cop.aiTransform, Play.Car.getPosition().z - 40);
+        Host.Step();
+        Assert.InRange(int.Parse(hud.distanceLabel.text), 35, 45);
+        Assert.Equal("1", hud.level1Label.text);
+        Assert.Equal("0", hud.eliminatedLabel.text);
+
+        Play.MoveTo(cop.aiTransform, Play.Car.getPosition().z - 160);
+        Host.Step();
+        Host.Step();
+        Assert.DoesNotContain(cop, traffic.activeAI);
+        Assert.Contains(cop, traffic.usablePoliceAI);
+        Assert.Equal(1, GameController.eliminatedPolice);
+        Assert.Equal("1", hud.eliminatedLabel.text);
+        Assert.Equal("100", hud.distanceLabel.text);
+        Sim.NoErrors();
+    }
+
+    // J20 multiplayer replay and rematch (issue 9): the saved game is the next opponent; a rematch without coins offers the store.
+    [Fact]
+    public void ASavedMultiplayerGameIsReplayedAndARematchWithoutCoinsOffersTheStore()
+    {
+        Play.Game(GameType.Multiplayer, () => MultiplayerConnection.JoinRoom(0));
+        Host.Run(3f);
+        GameController.instance.playerMadeCrash(CollisionType.BACK);
+        GameController.instance.recordCrash(CollisionType.BACK, GameController.instance.multiplayerTrafficController.aiControllers[0], true);
+        Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.GAMEOVER, 120f));
+        List<float> track = new List<float>(GameController.multiplayerDataCar);
+        float crashAt = GameController.multiplayerDataEvents.First(e => e.DataType == 1).Time;
+        float finishAt = GameController.multiplayerDataEvents.First(e => e.DataType == 3).Time;
+
+        Assert.True(MultiplayerConnection.JoinRoom(0));
         Host.LoadScene("game");
         Host.Step();
-        o.WriteLine("after step " + GameController.gameStatus);
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 20f));
-        o.WriteLine("t " + Time.time);
-        o.WriteLine("type " + ApplicationController.currentGameType + " car " + ApplicationController.playerCar + " extra " + GameController.carController.hasExtraLife);
-        Host.SetKey(KeyCode.UpArrow, true);
-        for (int i = 0; i < 10; i++) {
-            Host.Run(2f);
-            o.WriteLine("t " + Time.time + " ts " + Time.timeScale + " status " + GameController.gameStatus + " speed " + GameController.carController.currentSpeed + " dist " + GameController.carController.getDistance() + " tut " + TutorialController.isOpen + " active " + TrafficController.instance.activeAI.Count + " err " + Host.errors.Count);
-        }
-        foreach (var e in Host.errors) o.WriteLine(e.ToString());
+        CarController opponent = GameController.opponentController;
+        Host.Run(2f);
+        float t = GameController.gameTime;
+        int i = Enumerable.Range(0, track.Count / 5).Last(k => track[5 * k] <= t && (k == 0 || track[5 * k] >= track[5 * k - 5]));
+        Assert.InRange(opponent.getPosition().z, track[5 * i + 2] - 5, track[5 * i + 2] + 10);
+        Assert.True(Host.RunUntil(() => opponent.carStatus == CarStatus.CRASHED, crashAt + 1));
+        Assert.True(Host.RunUntil(() => GameController.multiplayerOpponentFinishTime > 0, finishAt + 1));
+
+        Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.GAMEOVER, 120f));
+        Assert.True(DataController.instance.coins < MultiplayerConnection.SelectedRoomType.Bet);
+        InputController.instance.restartClicked();
+        Assert.Equal(I2.Loc.ScriptLocalization.notenoughcoinsforroom, PopupController.instance.message.text);
+        PopupController.instance.buttonClicked(1);
+        Host.Run(0.5f);
+        Assert.Equal("mainmenu", Application.loadedLevelName);
+        Assert.True(StoreController.instance.container.activeSelf);
+        Sim.NoErrors();
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using I2.Loc;
 using UnityEngine.UI;
 using Xunit;
 
@@ -48,7 +50,7 @@ public class MenuTests
         return Host.sceneObjects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<CarController>()).Where(c => c != null).ToArray();
     }
 
-    // J4 map, mode and weather; buying a weather with too few coins (store offer) and with enough (kept after a restart).
+    // J4 map, mode and weather; buying a weather with too few coins (store offer) and with enough (kept after a reload).
     [Fact]
     public void ChoosingMapModeAndWeatherAndBuyingAWeather()
     {
@@ -209,6 +211,217 @@ public class MenuTests
         Assert.True(GameController.customizedGame);
         GameController.instance.displayGameOver();
         Assert.True(GameController.instance.gameOverController.buyButton.activeSelf);
+        Sim.NoErrors();
+    }
+
+    // J24 trainer: the map trainer types its lines one character at a time, Next skips or moves on, the last Next hides it for good.
+    [Fact]
+    public void MapTrainerTypesItsLinesAndIsShownOnce()
+    {
+        Sim.Menu();
+        MenuController.instance.buttonPlayClicked();
+        TrainerController t = TrainerController.instance;
+        string line = ScriptLocalization.Get("training_4");
+        Assert.True(Host.RunUntil(() => t.label.text.Length > 3, 3f));
+        Assert.True(TrainerController.isOpen);
+        Assert.StartsWith(t.label.text, line);
+        Assert.True(t.label.text.Length < line.Length);
+        Assert.True(Host.RunUntil(() => t.label.text == line, 5f));
+        t.buttonNextClicked();
+        Host.Run(0.1f);
+        t.buttonNextClicked();
+        Assert.Equal(ScriptLocalization.Get("training_5"), t.label.text);
+        t.buttonNextClicked();
+        t.buttonNextClicked();
+        Assert.Equal(ScriptLocalization.Get("training_6"), t.label.text);
+        t.buttonNextClicked();
+        Host.Run(1f);
+        Assert.False(TrainerController.isOpen);
+
+        Host.ReloadPlayerPrefs();
+        Assert.False(DataController.instance.shouldDisplayTrainerForMap);
+        MapController.instance.buttonBackClicked();
+        MenuController.instance.buttonPlayClicked();
+        Host.Run(1.5f);
+        Assert.False(TrainerController.isOpen);
+        Sim.NoErrors();
+    }
+
+    // J27 loading screen with race cards: the player's card and one card per opponent of the current race.
+    [Fact]
+    public void LoadingScreenShowsTheRaceCards()
+    {
+        Sim.Menu();
+        RacingController rc = RacingController.instance;
+        rc.currentRacingType = RacingType.NormalRacing;
+        rc.setCurrentMap(0);
+        rc.currentMap.currentRaceId = 2;
+        LoadingController.display(true);
+        LoadingController l = LoadingController.instance;
+        Assert.True(l.racingContainer.activeSelf);
+        Assert.Equal(DataController.instance.playerName, l.player.name.text);
+        Assert.Equal(ApplicationController.getCarWithModel(ApplicationController.playerCar).currentPR.ToString(), l.player.pr.text);
+        RaceData race = rc.currentRace;
+        Assert.Equal(3, race.racers.Length);
+        for (int i = 0; i < l.opponents.Length; i++) {
+            Assert.Equal(i < 3, l.opponents[i].container.activeSelf);
+            if (i >= 3) continue;
+            RacerData r = rc.getRacerDataFromName(race.racers[i]);
+            Assert.Equal(r.avatar.name, l.opponents[i].name.text);
+            Assert.Equal((r.vehiclePR + Mathf.RoundToInt(race.difficulty * 70f)).ToString(), l.opponents[i].pr.text);
+        }
+        Assert.Equal("800", l.prize.text);
+        Sim.NoErrors();
+    }
+
+    // J29 garage camera: a one-finger drag orbits around the bike (pitch kept in 0..60), a pinch zooms within min..max distance.
+    [Fact]
+    public void GarageCameraOrbitsOnDragAndZoomsWithinLimits()
+    {
+        Sim.Menu();
+        GarageCameraController gc = GarageCameraController.instance;
+        float yaw = gc.transform.eulerAngles.y;
+        Drag(new Touch { deltaPosition = new Vector2(30, -40) });
+        Host.Run(1f);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, gc.transform.eulerAngles.y)) > 20f);
+        float pitch = gc.transform.eulerAngles.x;
+        Assert.InRange(pitch, 0f, 60f);
+        Assert.InRange(Vector3.Distance(gc.transform.position, gc.target.position), gc.minDistance, gc.maxDistance + 0.5f);
+
+        Pinch(100, 900);
+        Assert.Equal(gc.minDistance, gc.distance, 1);
+        Pinch(900, 100);
+        Assert.Equal(gc.maxDistance, gc.distance, 1);
+        Assert.InRange(Vector3.Distance(gc.transform.position, gc.target.position), gc.maxDistance, gc.maxDistance + 0.5f);
+        Sim.NoErrors();
+    }
+
+    static void Drag(Touch t)
+    {
+        for (int i = 0; i < 10; i++) { Host.SetTouches(t); Host.Step(); }
+        Host.SetTouches();
+    }
+
+    // Two fingers from distance `from` to `to` (pixels), then held until the zoom settles.
+    static void Pinch(float from, float to)
+    {
+        for (int i = 0; i <= 10; i++) {
+            float d = Mathf.Lerp(from, to, i / 10f);
+            Host.SetTouches(new Touch { position = new Vector2(640 - d / 2, 360) }, new Touch { position = new Vector2(640 + d / 2, 360) });
+            Host.Step();
+        }
+        Host.Run(2f);
+        Host.SetTouches();
+    }
+
+    // J30 level carousel: it opens on the selected level, GotoLevel and a drag both snap to a page and set its page toggle.
+    [Fact]
+    public void LevelCarouselSnapsToAPage()
+    {
+        Sim.Menu();
+        ScrollSnap snap = Sim.Find<ScrollSnap>();
+        Assert.True(Page(snap, 0));
+        snap.GotoLevel(LevelType.Winter);
+        Host.Run(1f);
+        Assert.True(Page(snap, 2));
+        Assert.True(snap.transform.Find("Content/Winter").localScale.x > 0.99f);
+
+        ScrollRect scroll = snap.GetComponent<ScrollRect>();
+        PointerEventData e = new PointerEventData(null) { delta = new Vector2(-300, 0) };
+        scroll.OnBeginDrag(e); snap.OnBeginDrag(e);
+        for (int i = 0; i < 3; i++) { scroll.OnDrag(e); snap.OnDrag(e); Host.Step(); }
+        scroll.OnEndDrag(e); snap.OnEndDrag(e);
+        Host.Run(1.5f);
+        Assert.True(Page(snap, 3));
+        Sim.NoErrors();
+    }
+
+    static bool Page(ScrollSnap snap, int page)
+    {
+        for (int i = 0; i < snap.pagination.childCount; i++)
+            if (snap.pagination.GetChild(i).GetComponent<Toggle>().isOn != (i == page)) return false;
+        return true;
+    }
+
+    // Issue 6 startup queue: a first run shows the trainer, then the daily bonus, then the starter pack; a races forward opens the map's races once.
+    [Fact]
+    public void MenuStartupQueueAndForwardToRaces()
+    {
+        Sim.Boot();
+        DataController.shouldDisplayScenarioVideo = false;
+        Host.LoadScene("mainmenu");
+        Host.Run(1f);
+        Assert.True(TrainerController.isOpen);
+        Assert.False(DailyBonusController.isOpen);
+        for (int i = 0; i < 20 && TrainerController.isOpen; i++) { TrainerController.instance.buttonNextClicked(); Host.Run(0.3f); }
+        Host.Run(0.5f);
+        Assert.False(TrainerController.isOpen);
+        Assert.True(DailyBonusController.isOpen);
+        Assert.False(StarterPackController.isOpen);
+        DailyBonusController.instance.buttonCloseClicked();
+        Host.Run(0.5f);
+        Assert.True(StarterPackController.isOpen);
+        StarterPackController.instance.buttonCloseClicked();
+        Host.Run(0.5f);
+        Assert.False(StarterPackController.isOpen || DailyBonusController.isOpen || TrainerController.isOpen);
+
+        ApplicationController.shouldForwardToRaces = true;
+        Host.LoadScene("mainmenu");
+        Host.Run(1f);
+        Assert.False(ApplicationController.shouldForwardToRaces);
+        Assert.Equal(MenuState.MODESELECT, MenuController.menuState);
+        Assert.False(MenuController.instance.playNowContainer.activeSelf);
+        Assert.True(MapController.instance.raceInfoContainer.activeSelf);
+        Assert.True(MapController.instance.levels[0].racePoints.transform.Find("0").GetComponent<Toggle>().isOn);
+        Sim.NoErrors();
+    }
+
+    // Issue 6 popup: a press closes the popup first, then runs its action (which may open another popup), also at timeScale 0.
+    [Fact]
+    public void PopupButtonClosesThenRunsItsAction()
+    {
+        Sim.Menu();
+        Time.timeScale = 0;
+        bool closedFirst = false;
+        PopupController.display("first", "message");
+        PopupController.addButton("no", null, PopupButtonColor.GRAY);
+        PopupController.addButton("yes", () => { closedFirst = !PopupController.instance.container.activeSelf; PopupController.display("second", ""); }, PopupButtonColor.YELLOW);
+        PopupController p = PopupController.instance;
+        Assert.True(p.buttons[1].activeSelf && !p.buttons[2].activeSelf);
+        Assert.Equal("yes", p.buttonLabels[1].text);
+        p.buttonClicked(1);
+        Assert.True(closedFirst);
+        Assert.True(p.container.activeSelf);
+        Assert.Equal("second", p.title.text);
+        Assert.False(p.buttons[0].activeSelf);
+        PopupController.addButton("ok", null, PopupButtonColor.GRAY);
+        p.buttonClicked(0);
+        Assert.False(p.container.activeSelf);
+        Sim.NoErrors();
+    }
+
+    // Issue 6 settings: the screen's widgets write DataController (kept after a restart) and the menu sound follows.
+    [Fact]
+    public void SettingsWidgetsWriteTheSavedSettings()
+    {
+        Sim.Menu();
+        SettingsController.display();
+        SettingsController s = SettingsController.instance;
+        Assert.Equal(1f, s.sfxSlider.value);
+        s.sfxSlider.value = 0.3f;
+        s.musicSlider.value = 0.4f;
+        s.speedUnitToggle.isOn = false;
+        s.cameraToggles.First(t => t.name == CameraMode.FRONT.ToString()).isOn = true;
+        Assert.Equal(0.4f, Sim.Find<MenuSoundController>().audioMusic.volume, 3);
+
+        Host.ReloadPlayerPrefs();
+        Assert.Equal(0.3f, DataController.instance.sfxVolume, 3);
+        Assert.Equal(0.4f, DataController.instance.musicVolume, 3);
+        Assert.False(DataController.instance.speedUnitKMH);
+        Assert.Equal(CameraMode.FRONT, DataController.instance.cameraMode);
+        s.hide();
+        SettingsController.display();
+        Assert.Equal(0.3f, s.sfxSlider.value, 3);
         Sim.NoErrors();
     }
 }

@@ -29,13 +29,15 @@ public static class Sim
         Host.Run(1f);
     }
 
-    // A game of that type on the current level, run until the countdown has ended.
-    public static void Game(GameType type)
+    // A game of that type (as the map screen selects it) on the current level, run until the countdown has ended.
+    public static void Game(GameType type, Action before = null)
     {
         Boot();
         DataController.shouldDisplayScenarioVideo = false;
-        ApplicationController.currentGameType = type;
+        DataController.instance.selectedGameType = type;
+        if (before != null) before();
         Host.LoadScene("game");
+        Host.Step();
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 20f));
     }
 
