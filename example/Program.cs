@@ -32,7 +32,7 @@ public static class Program
         Host.dataPath = data;
         Host.ReloadPlayerPrefs();
         Example.RegisterAll();
-        if (!Console.IsInputRedirected) Console.WriteLine("commands: load <scene> | run <s> | key <KeyCode> down|up | call <Type>.<method> [args] | show <Type> | quit");
+        if (!Console.IsInputRedirected) Console.WriteLine("commands: load <scene> | run <s> | key <KeyCode> down|up | call <Type>.<method> [args] | tap <toggle> | show <Type> | quit");
         string line = Console.ReadLine();
         if (line == null) { Boot(); return 0; }
         do {
@@ -76,8 +76,9 @@ public static class Program
                 Host.SetKey(Parse<KeyCode>(w[1]), w[2] == "down" ? true : w[2] == "up" ? false : throw new ArgumentException("down or up, not " + w[2]));
                 break;
             case "call": Need(w, 2); Call(w); break;
+            case "tap": Need(w, 2); Tap(w[1]); break;
             case "show": Need(w, 2); Show(w[1]); break;
-            default: throw new ArgumentException("unknown command '" + w[0] + "' (load, run, key, call, show, quit)");
+            default: throw new ArgumentException("unknown command '" + w[0] + "' (load, run, key, call, tap, show, quit)");
         }
     }
 
@@ -104,6 +105,15 @@ public static class Program
         try { result = method.Invoke(target, values); } catch (TargetInvocationException e) { throw e.InnerException; }
         if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
         else if (method.ReturnType != typeof(void)) Console.WriteLine(w[1] + " = " + (result is Object o && o != null ? o.GetType().Name + " " + o.name : Format(result)));
+    }
+
+    // A finger's tap on a scene toggle: it flips (its group keeps one on) and the handler the scene wired runs.
+    static void Tap(string name)
+    {
+        GameObject go = FindObject(name) ?? throw new ArgumentException("no scene object named " + name);
+        UnityEngine.UI.Toggle toggle = go.GetComponent<UnityEngine.UI.Toggle>();
+        if (toggle == null) throw new ArgumentException(name + " is not a toggle");
+        toggle.isOn = !toggle.isOn;
     }
 
     static object Arg(string s, Type t)
