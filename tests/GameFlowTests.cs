@@ -10,11 +10,7 @@ static class Play
 {
     public static void Game(GameType type, Action before = null)
     {
-        Sim.Game(type, () => {
-            DataController d = DataController.instance;
-            d.shouldDisplayTutorialForHighSpeed = d.shouldDisplayTutorialForFrontLift = d.shouldDisplayTutorialForNitro = false;
-            if (before != null) before();
-        });
+        Sim.Game(type, before);
         Host.SetKey(KeyCode.UpArrow, true);
     }
 

@@ -10,25 +10,9 @@ using Xunit;
 // screenshots and in-game tutorials.
 public class RideTests
 {
-    // Boots, saves the menu's choices (game type, then setup's), and loads the game scene; tutorials are off unless setup
-    // turns them on. Steps once first: gameStatus is static and may still read INGAME from an earlier game.
-    static void Load(GameType type, Action setup = null)
-    {
-        Sim.Boot();
-        DataController.shouldDisplayScenarioVideo = false;
-        DataController d = DataController.instance;
-        d.selectedGameType = type;
-        d.shouldDisplayTutorialForHighSpeed = d.shouldDisplayTutorialForFrontLift = d.shouldDisplayTutorialForNitro = false;
-        AudioListener.volume = 1f;
-        if (setup != null) setup();
-        Host.LoadScene("game");
-        Host.Step();
-    }
-
     static CarController Play(GameType type, Action setup = null)
     {
-        Load(type, setup);
-        Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 20f));
+        Sim.Game(type, setup);
         return GameController.carController;
     }
 
@@ -123,7 +107,7 @@ public class RideTests
     [Fact]
     public void CountdownShowsEachDigitForTheSameTimeThenGo()
     {
-        Load(GameType.Missions);
+        Sim.Load(GameType.Missions);
         UnityEngine.UI.Text label = InGameController.instance.timerLabel;
         List<string> shown = new List<string>();
         List<float> at = new List<float>();

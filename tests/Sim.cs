@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +14,7 @@ public static class Sim
     public static void Boot()
     {
         Host.Reset();
+        ResetStatics();
         Host.dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Host.dataPath);
         Host.ReloadPlayerPrefs();
@@ -29,16 +32,46 @@ public static class Sim
         Host.Run(1f);
     }
 
-    // A game of that type (as the map screen selects it) on the current level, run until the countdown has ended.
-    public static void Game(GameType type, Action before = null)
+    // The game scene for a game of that type, as the map screen saves it; the in-game tutorials (which freeze time) are
+    // off unless `before` turns them on. One step, so that the static gameStatus is this game's.
+    public static void Load(GameType type, Action before = null)
     {
         Boot();
         DataController.shouldDisplayScenarioVideo = false;
-        DataController.instance.selectedGameType = type;
+        DataController d = DataController.instance;
+        d.selectedGameType = type;
+        d.shouldDisplayTutorialForHighSpeed = d.shouldDisplayTutorialForFrontLift = d.shouldDisplayTutorialForNitro = false;
+        AudioListener.volume = 1f;
         if (before != null) before();
         Host.LoadScene("game");
         Host.Step();
+    }
+
+    // That game, run until the countdown has ended.
+    public static void Game(GameType type, Action before = null)
+    {
+        Load(type, before);
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 20f));
+    }
+
+    // The game's statics as a new program has them: values and references (events' subscribers, singletons) as they
+    // were before the first test ran. Collections made at start keep their object.
+    static readonly List<KeyValuePair<FieldInfo, object>> start = new List<KeyValuePair<FieldInfo, object>>();
+
+    static Sim()
+    {
+        foreach (Type t in typeof(GameController).Assembly.GetTypes())
+            if (!t.ContainsGenericParameters)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (f.IsLiteral || f.IsInitOnly) continue;
+                    object v = f.GetValue(null);
+                    if (v == null || f.FieldType.IsValueType || v is string) start.Add(new KeyValuePair<FieldInfo, object>(f, v));
+                }
+    }
+
+    static void ResetStatics()
+    {
+        foreach (KeyValuePair<FieldInfo, object> s in start) s.Key.SetValue(null, s.Value);
     }
 
     public static T Find<T>() where T : UnityEngine.Object
