@@ -1,4 +1,5 @@
-// Scene builders for "game" and "scenario"; the parts both share (HUD, camera, sound, input, tutorial) are built once in GameParts.
+// Scene builders for "game" and "scenario"; the parts both share (HUD, camera, sound, input, tutorial) are built once in GameParts,
+// which also builds the settings, popup and loading screens for the menu.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -67,8 +68,8 @@ static class GameParts
         return s;
     }
 
-    // One pool per AudioType, two blank clips each.
-    static AudioPool[] Pools(string prefix)
+    // One pool per AudioType, two blank clips each (the menu's sound too).
+    public static AudioPool[] Pools(string prefix)
     {
         List<AudioPool> pools = new List<AudioPool>();
         foreach (AudioType t in Enum.GetValues(typeof(AudioType))) {
@@ -371,8 +372,8 @@ static class GameParts
         return Filled(r, t);
     }
 
-    // Settings screen: sliders and toggles wired to the handlers the inspector names.
-    static void Settings(Transform canvas)
+    // Settings screen (game and menu): sliders and toggles wired to the handlers the inspector names.
+    public static void Settings(Transform canvas)
     {
         GameObject c;
         SettingsController st = Panel<SettingsController>("Settings", canvas, out c);
@@ -414,7 +415,8 @@ static class GameParts
         return list.ToArray();
     }
 
-    static void Popup(Transform canvas)
+    // Popup (game and menu): title, message and three buttons.
+    public static void Popup(Transform canvas)
     {
         GameObject c;
         PopupController p = Panel<PopupController>("Popup", canvas, out c);
@@ -433,8 +435,8 @@ static class GameParts
         p.yellowSprite = Build.Sprite("button_yellow");
     }
 
-    // Loading screen with race cards (player and eight opponents).
-    static void Loading(Transform canvas, bool shown)
+    // Loading screen with race cards (player and eight opponents): shown while the game scene starts, hidden in the menu.
+    public static void Loading(Transform canvas, bool shown)
     {
         GameObject go = UI("Loading", canvas);
         LoadingController l = go.AddComponent<LoadingController>();

@@ -154,8 +154,7 @@ public static partial class Scenes
         sound.audioMusic = Build.Add<AudioSource>("Music", sound.transform);
         sound.audioMusic.clip = Build.Clip("menu_music", 60);
         sound.audioMusic.loop = true;
-        sound.pool = ((AudioType[])Enum.GetValues(typeof(AudioType))).Select(t => new AudioPool {
-            name = t.ToString(), type = t, minInterval = 0.05f, clips = new[] { Build.Clip(t + "_1"), Build.Clip(t + "_2") } }).ToArray();
+        sound.pool = GameParts.Pools("ui_");
 
         Transform canvas = UI("Canvas", null, screen).transform;
         Image garageButton;
@@ -166,7 +165,7 @@ public static partial class Scenes
         BuildDaily(canvas);
         BuildStarterPack(canvas);
         BuildTrainer(canvas, uiCam, garageButton);
-        BuildLoading(canvas);
+        GameParts.Loading(canvas, false);
         BuildScreens(canvas);
     }
 
@@ -394,28 +393,7 @@ public static partial class Scenes
         t.garageButton = garageButton;
     }
 
-    static void BuildLoading(Transform canvas)
-    {
-        LoadingController l = Build.Add<LoadingController>(UI("Loading", canvas));
-        l.loadingContainer = UI("LoadingContainer", l.transform, screen, false);
-        l.racingContainer = UI("RacingContainer", l.transform, screen, false);
-        l.flagContainer = UI("FlagContainer", l.transform, screen, false);
-        Transform race = l.racingContainer.transform;
-        l.vsContainer = UI("VS", race);
-        l.playerCar = UI<RawImage>("PlayerCar", race);
-        l.player = Card("Player", race);
-        l.opponents = Enumerable.Range(0, 5).Select(i => Card("Opponent" + i, race)).ToArray();
-        Build.Fill(l);
-    }
-
-    static RacerLoadingUI Card(string name, Transform parent)
-    {
-        Transform c = UI(name, parent).transform;
-        return new RacerLoadingUI { container = c.gameObject, name = Label("name", c), stars = UI<Image>("stars", c), level = Label("level", c),
-                                    photo = UI<Image>("photo", c), flag = UI<Image>("flag", c), car = UI<Image>("car", c), pr = Label("pr", c) };
-    }
-
-    // Store, popup and settings screens.
+    // Store screen, then the popup and settings screens the game scene has too.
     static void BuildScreens(Transform canvas)
     {
         StoreController store = Build.Add<StoreController>(UI("Store", canvas));
@@ -424,28 +402,8 @@ public static partial class Scenes
         store.ticketTab = UI("TicketTab", store.container.transform);
         store.freeTab = UI("FreeTab", store.container.transform);
 
-        PopupController popup = Build.Add<PopupController>(UI("Popup", canvas));
-        popup.container = UI("PopupContainer", popup.transform, screen, false);
-        popup.buttons = new GameObject[3]; popup.buttonLabels = new Text[3]; popup.buttonImages = new Image[3];
-        for (int i = 0; i < 3; i++) {
-            popup.buttonImages[i] = UI<Image>("Button" + i, popup.container.transform);
-            popup.buttons[i] = popup.buttonImages[i].gameObject;
-            popup.buttonLabels[i] = Label("label", popup.buttons[i].transform);
-        }
-        Build.Fill(popup);
-
-        SettingsController s = Build.Add<SettingsController>(UI("Settings", canvas));
-        s.container = UI("SettingsContainer", s.transform, screen, false);
-        Transform root = s.container.transform;
-        s.qualitySlider = Slide("Quality", root, 0, 3, s.qualitySliderChanged);
-        s.sfxSlider = Slide("Sfx", root, 0, 1, s.sfxSliderChanged);
-        s.musicSlider = Slide("Music", root, 0, 1, s.musicSliderChanged);
-        s.sensitivitySlider = Slide("Sensitivity", root, 1, 10, s.sensitivitySliderChanged);
-        s.speedUnitToggle = Tog("SpeedUnit", root, null);
-        s.speedUnitToggle.onValueChanged.AddListener(s.speedUnitToggleChanged);
-        s.controlToggles = Radio(root, typeof(ControlMode), s.controlToggleChanged);
-        s.accelerationToggles = Radio(root, typeof(AccelerationMode), s.accelerationToggleChanged);
-        s.cameraToggles = Radio(root, typeof(CameraMode), s.cameraToggleChanged);
+        GameParts.Popup(canvas);
+        GameParts.Settings(canvas);
     }
 
     // ---------- small UI helpers ----------
@@ -494,13 +452,5 @@ public static partial class Scenes
         n.label = Label("value", n.transform);
         n.onValueChanged.AddListener(changed);
         return n;
-    }
-
-    // One toggle per enum value, named after it, in a group; each change calls handler(toggle).
-    static Toggle[] Radio(Transform parent, Type e, Action<Toggle> handler)
-    {
-        ToggleGroup g = Build.Add<ToggleGroup>(UI(e.Name, parent));
-        g.allowSwitchOff = true;
-        return Enum.GetNames(e).Select(n => { Toggle t = Tog(n, g.transform, g); t.onValueChanged.AddListener(on => handler(t)); return t; }).ToArray();
     }
 }

@@ -1,5 +1,8 @@
 using UnityEngine;
 
+/// <summary>
+/// The garage screen; its car list's drag handlers set isScrollerDragging.
+/// </summary>
 public class GarageController : MonoBehaviour {
     public GameObject container;
 

@@ -2,6 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// The main menu: opens the screen for menuState or a forwarded one, then runs the queued startup screens.
+/// </summary>
 public class MenuController : MonoBehaviour {
     public GameObject playNowContainer;
     public GameObject starterPackIcon;

@@ -2,8 +2,11 @@ using GarnodorTools;
 using I2.Loc;
 using UnityEngine;
 
+/// <summary>
+/// The store screen with its coin, ticket and free tabs, and the customizable mode purchase.
+/// </summary>
 public class StoreController : MonoBehaviour {
-    public const string customizableModeProductId = "rfm.customizable_mode";
+    private const string customizableModeProductId = "rfm.customizable_mode";
 
     public GameObject container;
     public GameObject coinTab;

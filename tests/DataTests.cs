@@ -4,15 +4,6 @@ using Xunit;
 
 public class DataTests
 {
-    // A program restart on the same data folder: a fresh world, PlayerPrefs read again from disk, the loader's singletons rebuilt.
-    static void Restart()
-    {
-        Host.Reset();
-        Host.ReloadPlayerPrefs();
-        Example.RegisterAll();
-        Host.LoadScene("loader");
-    }
-
     // Issue 4 saved data: coins, a bike upgrade and a setting set in one run are there after a restart, and the menu shows the coins.
     [Fact]
     public void PlayerDataSurvivesARestart()
@@ -24,7 +15,7 @@ public class DataTests
         car.increaseMaxSpeedUpgradeLevel();
         d.sfxVolume = 0.25f;
 
-        Restart();
+        Sim.Start();
         Assert.Equal(1234, DataController.instance.coins);
         Assert.Equal(1, ApplicationController.getCarWithModel(car.model).maxSpeedUpgradeLevel);
         Assert.Equal(0.25f, DataController.instance.sfxVolume, 3);
@@ -68,7 +59,7 @@ public class DataTests
         rc.setToNextRace();
         Assert.Equal(1, rc.currentMap.lastRaceId);
 
-        Restart();
+        Sim.Start();
         Assert.NotSame(rc, RacingController.instance);
         Assert.Equal(1, RacingController.instance.maps[0].lastRaceId);
         DataController.shouldDisplayScenarioVideo = false;

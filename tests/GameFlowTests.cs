@@ -23,7 +23,7 @@ static class Play
         });
     }
 
-    // Places the race's AI racers at those z (the example's racers drive alike, so left alone they tie).
+    // Places the race's AI racers at those z.
     public static void Spread(params float[] z)
     {
         RaceData race = RacingController.instance.currentRace;
@@ -44,16 +44,6 @@ static class Play
         if (ExtraLifeUIController.isOpen) ExtraLifeUIController.instance.buttonDeclineClicked();
         Host.Run(3.5f);
         Assert.True(GameOverController.isOpen);
-    }
-
-    // The PGS stand-in keeps scores and achievements for the whole process; a test of one run starts from none.
-    public static void FreshPGS()
-    {
-        foreach (string f in new[] { "scores", "events", "achievements" }) {
-            object v = typeof(PGS).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            v.GetType().GetMethod("Clear").Invoke(v, null);
-        }
-        Achievements.pendingAchievements = null;
     }
 }
 
@@ -155,7 +145,6 @@ public class GameFlowTests
     {
         Play.Game(GameType.Missions);
         PGS.SignIn();
-        Play.FreshPGS();
         Host.Run(8f);
         GameController.selfScore = 99999;
         Play.EndRun();
@@ -181,7 +170,6 @@ public class GameFlowTests
     {
         Play.Game(GameType.Missions);
         PGS.SignIn();
-        Play.FreshPGS();
         Host.Run(3f);
         GameController.selfScore = 60000;
         Play.EndRun();

@@ -10,16 +10,10 @@ using Xunit;
 // screenshots and in-game tutorials.
 public class RideTests
 {
-    static CarController Play(GameType type, Action setup = null)
-    {
-        Sim.Game(type, setup);
-        return GameController.carController;
-    }
-
     // A custom game with the traffic rate at 0: the player's bike alone on the road (no crash into traffic while riding).
     static CarController Ride(Action setup = null)
     {
-        return Play(GameType.Customizable, delegate {
+        return Sim.Game(GameType.Customizable, delegate {
             DataController.instance.customizableModeTrafficRate = 0f;
             if (setup != null) setup();
         });
@@ -32,7 +26,7 @@ public class RideTests
     [Fact]
     public void GameSetupFollowsTheChosenModeCarAndLevel()
     {
-        CarController car = Play(GameType.Missions, delegate {
+        CarController car = Sim.Game(GameType.Missions, delegate {
             DataController.instance.lastSelectedCarModel = "kawasaki_ninja_zx10r";
             DataController.instance.selectedLevel = LevelType.City;
         });
@@ -44,7 +38,7 @@ public class RideTests
         Sim.NoErrors();
 
         RaceData race = null;
-        car = Play(GameType.Racing, delegate {
+        car = Sim.Game(GameType.Racing, delegate {
             // The map screen sets these statics for a race (GameController takes them as they are).
             race = RacingController.instance.currentRace;
             ApplicationController.currentLevelType = LevelType.Travel;
@@ -60,7 +54,7 @@ public class RideTests
         Assert.Equal(race.distance, car.totalDistance + finish.transform.position.z, 1);
         Sim.NoErrors();
 
-        Play(GameType.Customizable, delegate {
+        Sim.Game(GameType.Customizable, delegate {
             DataController.instance.customizableModeWeatherMode = "rain";
             DataController.instance.customizableModeTrafficRate = 0f;
             DataController.instance.selectedLaneType = LaneType.Twoway;
@@ -79,7 +73,7 @@ public class RideTests
     [Fact]
     public void LevelTilesChainAlongTheRoadAndWeatherAddsRainOrSnow()
     {
-        Play(GameType.Missions, delegate {
+        Sim.Game(GameType.Missions, delegate {
             DataController.instance.selectedLevel = LevelType.Winter;
             DataController.instance.setSelectedWeatherForLevel(LevelType.Winter, WeatherType.Night);
         });
@@ -93,7 +87,7 @@ public class RideTests
         Assert.NotNull(Sim.Find<RainController>());
         Assert.Null(Sim.Find<SnowController>());
 
-        Play(GameType.Missions, delegate {
+        Sim.Game(GameType.Missions, delegate {
             DataController.instance.selectedLevel = LevelType.Winter;
             DataController.instance.setSelectedWeatherForLevel(LevelType.Winter, WeatherType.Snow);
         });
@@ -129,7 +123,7 @@ public class RideTests
     [Fact]
     public void ControlModeShowsItsMappingAndTakesGasFromItsInput()
     {
-        Play(GameType.Missions, delegate {
+        Sim.Game(GameType.Missions, delegate {
             DataController.instance.controlMode = ControlMode.BUTTONS;
             DataController.instance.accelerationMode = AccelerationMode.MANUAL;
         });
@@ -190,7 +184,7 @@ public class RideTests
     public void TrafficRecyclesAndACarHitFromBehindStopsThenLeaves()
     {
         // No gas: the bike rolls at its base speed and the traffic drives away from it.
-        CarController car = Play(GameType.Missions, delegate { DataController.instance.accelerationMode = AccelerationMode.MANUAL; });
+        CarController car = Sim.Game(GameType.Missions, delegate { DataController.instance.accelerationMode = AccelerationMode.MANUAL; });
         TrafficController traffic = TrafficController.instance;
         AIController[] first = traffic.activeAI.ToArray();
         Assert.NotEmpty(first);
@@ -248,7 +242,7 @@ public class RideTests
     [Fact]
     public void NitroBurnsWhileHeldWithExhaustFlames()
     {
-        CarController car = Play(GameType.Missions);
+        CarController car = Sim.Game(GameType.Missions);
         ParticleSystem flame = car.GetComponentsInChildren<ExhaustController>()[0].particles[0];
         float tank = GameController.nitroTimeLeft;
         Assert.True(tank > 0);
@@ -275,7 +269,7 @@ public class RideTests
     [Fact]
     public void FrontLiftLiftsTheBikeWhileHeldAndRefillsAfter()
     {
-        CarController car = Play(GameType.Missions);
+        CarController car = Sim.Game(GameType.Missions);
         Host.SetKey(KeyCode.Space, true);
         Host.Run(2f);
         Assert.True(GameController.isfrontLiftActive);
@@ -300,7 +294,7 @@ public class RideTests
     [Fact]
     public void CameraButtonCyclesTheViews()
     {
-        CarController car = Play(GameType.Missions);
+        CarController car = Sim.Game(GameType.Missions);
         Transform cam = CameraController.instance.transform;
         Assert.Null(cam.parent);
         Press(KeyCode.C);
@@ -330,7 +324,7 @@ public class RideTests
     [Fact]
     public void VolumeSettingsAndPauseFadeTheSound()
     {
-        Play(GameType.Missions);
+        Sim.Game(GameType.Missions);
         SoundController sound = SoundController.instance;
         DataController.instance.musicVolume = 0.4f;
         Assert.Equal(0.4f, sound.audioMusic.volume);
@@ -360,7 +354,7 @@ public class RideTests
     [Fact]
     public void KeyRWritesPngScreenshots()
     {
-        Play(GameType.Missions);
+        Sim.Game(GameType.Missions);
         Press(KeyCode.R);
         Host.Step();
         Press(KeyCode.R);

@@ -13,10 +13,16 @@ public static class Sim
 {
     public static void Boot()
     {
-        Host.Reset();
-        ResetStatics();
         Host.dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Host.dataPath);
+        Start();
+    }
+
+    // A program start on the current data folder: a fresh world and statics, PlayerPrefs read from disk, the loader scene.
+    public static void Start()
+    {
+        Host.Reset();
+        ResetStatics();
         Host.ReloadPlayerPrefs();
         Example.RegisterAll();
         Host.LoadScene("loader");
@@ -47,16 +53,19 @@ public static class Sim
         Host.Step();
     }
 
-    // That game, run until the countdown has ended.
-    public static void Game(GameType type, Action before = null)
+    // That game, run until the countdown has ended; the player's bike.
+    public static CarController Game(GameType type, Action before = null)
     {
         Load(type, before);
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 20f));
+        return GameController.carController;
     }
 
     // The game's statics as a new program has them: values and references (events' subscribers, singletons) as they
-    // were before the first test ran. Collections made at start keep their object.
+    // were before the first test ran. Collections made at start keep their object; those empty at start are emptied.
     static readonly List<KeyValuePair<FieldInfo, object>> start = new List<KeyValuePair<FieldInfo, object>>();
+    static readonly List<System.Collections.IList> emptyLists = new List<System.Collections.IList>();
+    static readonly List<System.Collections.IDictionary> emptyDictionaries = new List<System.Collections.IDictionary>();
 
     static Sim()
     {
@@ -66,12 +75,16 @@ public static class Sim
                     if (f.IsLiteral || f.IsInitOnly) continue;
                     object v = f.GetValue(null);
                     if (v == null || f.FieldType.IsValueType || v is string) start.Add(new KeyValuePair<FieldInfo, object>(f, v));
+                    else if (v is System.Collections.IList l && l.Count == 0 && !l.IsFixedSize) emptyLists.Add(l);
+                    else if (v is System.Collections.IDictionary d && d.Count == 0) emptyDictionaries.Add(d);
                 }
     }
 
     static void ResetStatics()
     {
         foreach (KeyValuePair<FieldInfo, object> s in start) s.Key.SetValue(null, s.Value);
+        foreach (System.Collections.IList l in emptyLists) l.Clear();
+        foreach (System.Collections.IDictionary d in emptyDictionaries) d.Clear();
     }
 
     public static T Find<T>() where T : UnityEngine.Object

@@ -1,4 +1,4 @@
-// Stand-in for in-app billing (GarnodorTools.IAB): every purchase answers unpaid unless a test sets testPurchaseSucceeds.
+// Stand-in for in-app billing (GarnodorTools.IAB): no store here, so every purchase answers unpaid and no price is known.
 using System;
 using UnityEngine;
 
@@ -6,14 +6,10 @@ namespace GarnodorTools
 {
     public static class IAB
     {
-        // Only tests set this; the game and the example never do.
-        public static bool testPurchaseSucceeds = false;
-
         public static void purchaseProduct(string productId, string productType, Action<bool, string> callback)
         {
-            bool success = testPurchaseSucceeds;
-            Debug.Log("IAB: purchase " + productId + " (" + productType + "): " + (success ? "paid" : "not paid"));
-            callback(success, success ? string.Empty : "Billing is not available.");
+            Debug.Log("IAB: purchase " + productId + " (" + productType + "): not paid");
+            callback(false, "Billing is not available.");
         }
 
         public static string getPrice(string productId)

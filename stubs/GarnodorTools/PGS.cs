@@ -1,43 +1,31 @@
 // Stand-in for Google Play Games (GarnodorTools.PGS): a local player, scores, events and achievements kept in memory.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using GarnodorTools.PGSData;
 using UnityEngine;
 
-namespace GarnodorTools.PGSData
-{
-    public class PlayerInfo
-    {
-        public string Id;
-        public string Name;
-    }
-}
+// GameController names this namespace in a using line; it uses none of its types.
+namespace GarnodorTools.PGSData { }
 
 namespace GarnodorTools
 {
     public static class PGS
     {
-        private static PlayerInfo player;
+        private static string playerId;
         private static Dictionary<string, long> scores = new Dictionary<string, long>();
         private static Dictionary<string, long> events = new Dictionary<string, long>();
         private static List<string> achievements = new List<string>();
 
-        // Best score per leaderboard, event totals and unlocked achievement ids, for tests to read.
+        // Best score per leaderboard and unlocked achievement ids, for tests to read.
         public static IReadOnlyDictionary<string, long> Scores { get { return scores; } }
-        public static IReadOnlyDictionary<string, long> Events { get { return events; } }
         public static ReadOnlyCollection<string> Achievements { get { return achievements.AsReadOnly(); } }
 
-        public static PlayerInfo Player { get { return player; } }
-
-        public static bool IsSignedIn { get { return player != null; } }
+        public static bool IsSignedIn { get { return playerId != null; } }
 
         public static void SignIn()
         {
-            player = new PlayerInfo();
-            player.Id = "local";
-            player.Name = "Local Player";
-            Debug.Log("PGS: signed in as " + player.Name);
-            GarnodorManager.raiseAuthenticationSucceeded(player.Id);
+            playerId = "local";
+            Debug.Log("PGS: signed in as " + playerId);
+            GarnodorManager.raiseAuthenticationSucceeded(playerId);
         }
 
         public static void ShowLeaderboards()

@@ -13,7 +13,6 @@ public class GoTweenConfig
     public string propertyName;
     public float endValue;
     public bool isRelative;
-    public GoUpdateType updateType = GoUpdateType.TimeScaleIndependentUpdate;
 
     public GoTweenConfig floatProp(string propertyName, float endValue, bool isRelative)
     {
@@ -23,9 +22,9 @@ public class GoTweenConfig
         return this;
     }
 
+    // Every tween here runs on unscaled time, the only update type the game asks for.
     public GoTweenConfig setUpdateType(GoUpdateType updateType)
     {
-        this.updateType = updateType;
         return this;
     }
 }

@@ -13,7 +13,6 @@ namespace RedBlueGames.Tools.TextTyper
     {
         private Action<string> listeners;
         public void AddListener(Action<string> call) { listeners += call; }
-        public void RemoveListener(Action<string> call) { listeners -= call; }
         public void Invoke(string printedCharacter) { if (listeners != null) listeners(printedCharacter); }
     }
 
@@ -22,7 +21,6 @@ namespace RedBlueGames.Tools.TextTyper
     {
         private Action listeners;
         public void AddListener(Action call) { listeners += call; }
-        public void RemoveListener(Action call) { listeners -= call; }
         public void Invoke() { if (listeners != null) listeners(); }
     }
 

@@ -2,16 +2,12 @@
 namespace UnityEngine {
     public sealed class AudioClip : Object {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream) {
             var clip = new AudioClip();
-            clip.name = name; clip.samples = lengthSamples; clip.channels = channels; clip.frequency = frequency;
+            clip.name = name; clip.samples = lengthSamples; clip.frequency = frequency;
             return clip;
-        }
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
-            return Create(name, lengthSamples, channels, frequency, false, stream);
         }
     }
 

@@ -22,7 +22,6 @@ namespace UnityEngine {
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_Active; } }
         public bool activeInHierarchy {
             get { for (Transform t = transform; (object)t != null; t = t.m_Parent) if (!t.m_GameObject.m_Active) return false; return true; }
@@ -36,8 +35,7 @@ namespace UnityEngine {
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type) {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             if (type == typeof(RectTransform) || type == typeof(Transform)) {
                 if (type == typeof(RectTransform) && !(transform is RectTransform)) transform.ReplaceWithRect();
                 return transform;
@@ -53,7 +51,6 @@ namespace UnityEngine {
             foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public T[] GetComponentsInChildren<T>() where T : Component { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return Cast<T>(GetComponentsInChildren(typeof(T), includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) {
             List<Component> list = new List<Component>();
@@ -69,6 +66,5 @@ namespace UnityEngine {
 
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
     }
 }

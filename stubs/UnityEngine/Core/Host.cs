@@ -1,11 +1,11 @@
-// Stand-in for the Unity engine (UnityEngine 4.6 API): Host, the host-side controls Unity itself does not have (frames, scenes, resources, input, screen, data folder).
+// Stand-in for the Unity engine (UnityEngine 4.6 API): Host, the host-side controls Unity itself does not have (frames, scenes, resources, input, data folder).
 using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine {
     public static class Host {
-        public static float frameTime = 1f / 30f;
+        const float frameTime = 1f / 30f;
         public static string dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "game-data");
         public static List<Exception> errors = new List<Exception>();
         public static Vector3 acceleration;
@@ -17,16 +17,16 @@ namespace UnityEngine {
             resources.Clear(); loaded.Clear(); errors.Clear();
             Input.Reset(); acceleration = Vector3.zero;
             Time.Reset();
-            Screen.width = 1280; Screen.height = 720;
             Random.seed = 0;
             Application.loadedLevelName = "";
             PlayerPrefs.cache = null;
+            SetScreen(1280, 720);
         }
+
+        public static void SetScreen(int width, int height) { Screen.w = width; Screen.h = height; }
         public static void RegisterScene(string name, Action builder) { Engine.scenes[name] = builder; }
         public static void RegisterResource(string path, Func<Object> builder) { resources[path] = builder; loaded.Remove(path); }
         public static void LoadScene(string name) { Engine.pendingLevel = null; Engine.LoadLevel(name); }
-        // True while a resource (prefab) builder runs: objects created then are assets, outside the scene.
-        public static bool buildingAsset { get { return Engine.buildingAsset; } }
         // Runs a builder as a resource builder and returns its result: a prefab or other asset that only a scene field refers to.
         public static T BuildAsset<T>(Func<T> builder) where T : Object { return Engine.Build(builder, true); }
 
@@ -44,7 +44,6 @@ namespace UnityEngine {
             return true;
         }
         public static void SetKey(KeyCode key, bool down) { Input.SetKey(key, down); }
-        public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
         public static void SetTouches(params Touch[] touches) { Input.touches = touches ?? new Touch[0]; }
         public static void ReloadPlayerPrefs() { PlayerPrefs.cache = null; }
         // Sends OnApplicationPause(paused) to every active script, as Unity does when the app goes to the background or comes back.

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine 4.6 API): Object (names, fake null, Destroy, Instantiate, FindObjectOfType).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine {
     public class Object {
@@ -25,8 +24,7 @@ namespace UnityEngine {
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object exists) { return !IsNull(exists); }
 
-        public static void Destroy(Object obj) { Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t) { if ((object)obj != null) Engine.QueueDestroy(obj, t); }
+        public static void Destroy(Object obj) { if ((object)obj != null) Engine.QueueDestroy(obj); }
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject; Component c = target as Component;
             if ((object)c != null) go = c.gameObject;
@@ -43,6 +41,5 @@ namespace UnityEngine {
             foreach (Object o in Engine.FindAll(type)) return o;
             return null;
         }
-        public static Object[] FindObjectsOfType(Type type) { return new List<Object>(Engine.FindAll(type)).ToArray(); }
     }
 }

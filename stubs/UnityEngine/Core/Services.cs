@@ -25,10 +25,12 @@ namespace UnityEngine {
     }
 
     public sealed class Screen {
-        public static int width { get; internal set; }
-        public static int height { get; internal set; }
+        // The host's screen (Host.SetScreen), 1280 x 720 after Host.Reset.
+        internal static int w = 1280, h = 720;
+        public static int width { get { return w; } }
+        public static int height { get { return h; } }
         public static int sleepTimeout { get; set; }
-        static Screen() { width = 1280; height = 720; sleepTimeout = SleepTimeout.SystemSetting; }
+        static Screen() { sleepTimeout = SleepTimeout.SystemSetting; }
     }
 
     public sealed class SleepTimeout {
@@ -69,12 +71,9 @@ namespace UnityEngine {
         public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key) { return Get(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
-        public static float GetFloat(string key) { return Get(key, 0f); }
         public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
-        public static string GetString(string key) { return Get(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
         public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
         public static void DeleteAll() { Prefs.Clear(); Save(); }
         public static void Save() {
             StringBuilder sb = new StringBuilder();

@@ -2,8 +2,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 namespace UnityEngine {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-
     public sealed class AnimationEvent {
         public float time { get; set; }
         public string functionName { get; set; }
@@ -12,7 +10,6 @@ namespace UnityEngine {
     public sealed class AnimationClip : Object {
         readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
         public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
         public AnimationEvent[] events { get { return m_Events.ToArray(); } }
     }
@@ -22,16 +19,14 @@ namespace UnityEngine {
         public AnimationClip clip { get; internal set; }
         public string name { get; internal set; }
         public bool enabled { get; set; }
-        public float speed { get; set; } = 1f;
         public float time { get; set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
     }
 
     // Plays one state at a time on scaled time (ticked by a hidden AnimationPlayer script added on the first Play); events
     // of the clip fire when its time passes them, sent to the MonoBehaviours on this object (as Unity's SendMessage);
-    // a non-looping clip stops at its end.
+    // the clip stops at its end.
     public sealed class Animation : Behaviour {
-        public AnimationClip clip { get; set; }
         List<AnimationState> m_States;
         List<AnimationState> States { get { if (m_States == null) m_States = new List<AnimationState>(); return m_States; } }
         public void AddClip(AnimationClip clip, string newName) {
@@ -51,23 +46,18 @@ namespace UnityEngine {
             return true;
         }
         public void Stop() { foreach (AnimationState o in States) { o.enabled = false; o.time = 0f; } }
-        public bool isPlaying { get { return States.Exists(s => s.enabled); } }
-        public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 
         internal void Tick() {
             AnimationState s = States.Find(o => o.enabled);
             if (s == null || s.clip == null) return;
-            float from = s.time, to = from + Time.deltaTime * s.speed;
+            float from = s.time, to = from + Time.deltaTime;
             s.time = to;
-            bool loop = s.clip.wrapMode == WrapMode.Loop;
             foreach (AnimationEvent e in s.clip.events) {
                 if (!s.enabled || this == null) return;
-                if (e.time >= from && (e.time < to || !loop && to >= s.length)) Send(e.functionName);
+                if (e.time >= from && (e.time < to || to >= s.length)) Send(e.functionName);
             }
             if (!s.enabled || this == null) return;
-            if (to >= s.length) {
-                if (loop && s.length > 0f) s.time = to % s.length; else { s.enabled = false; s.time = 0f; }
-            }
+            if (to >= s.length) { s.enabled = false; s.time = 0f; }
         }
         void Send(string method) {
             foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>()) {

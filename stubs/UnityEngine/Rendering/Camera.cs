@@ -14,21 +14,12 @@ namespace UnityEngine {
         public static Camera main {
             get {
                 Camera first = null;
-                foreach (Camera c in allCameras) {
+                foreach (Camera c in Engine.FindAll(typeof(Camera))) {
+                    if (!c.enabled) continue;
                     if (c.gameObject.tag == "MainCamera") return c;
                     if (first == null) first = c;
                 }
                 return first;
-            }
-        }
-        public static Camera[] allCameras {
-            get {
-                var list = new System.Collections.Generic.List<Camera>();
-                foreach (Object o in Object.FindObjectsOfType(typeof(Camera))) {
-                    Camera c = (Camera)o;
-                    if (c.enabled && c.gameObject.activeInHierarchy) list.Add(c);
-                }
-                return list.ToArray();
             }
         }
         public void Render() { }

@@ -37,7 +37,6 @@ namespace UnityEngine {
         T Get<T>(int id, T fallback) { object v; return m_Props.TryGetValue(id, out v) && v is T ? (T)v : fallback; }
         public void SetFloat(string propertyName, float value) { m_Props[Shader.PropertyToID(propertyName)] = value; }
         public void SetFloat(int nameID, float value) { m_Props[nameID] = value; }
-        public float GetFloat(string propertyName) { return Get(Shader.PropertyToID(propertyName), 0f); }
         public void SetColor(string propertyName, Color value) { m_Props[Shader.PropertyToID(propertyName)] = value; }
         public Color GetColor(string propertyName) { return Get(Shader.PropertyToID(propertyName), new Color(0f, 0f, 0f, 0f)); }
         public void SetTexture(string propertyName, Texture value) { m_Props[Shader.PropertyToID(propertyName)] = value; }

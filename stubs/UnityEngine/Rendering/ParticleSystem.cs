@@ -5,13 +5,9 @@ namespace UnityEngine {
         public float emissionRate { get; set; } = 10f;
         public float startSpeed { get; set; } = 5f;
         public bool isPlaying { get { return m_Playing; } }
-        public void Play() { Play(true); }
-        public void Play(bool withChildren) { SetPlaying(true, withChildren); }
-        public void Stop() { Stop(true); }
-        public void Stop(bool withChildren) { SetPlaying(false, withChildren); }
-        void SetPlaying(bool on, bool withChildren) {
-            if (!withChildren) { m_Playing = on; return; }
-            foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = on;
-        }
+        // Play and Stop act on the child systems too, as Unity's default withChildren does.
+        public void Play() { SetPlaying(true); }
+        public void Stop() { SetPlaying(false); }
+        void SetPlaying(bool on) { foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = on; }
     }
 }

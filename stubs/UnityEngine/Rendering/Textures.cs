@@ -13,10 +13,7 @@ namespace UnityEngine {
     public sealed class Cubemap : Texture { }
 
     public sealed class RenderTexture : Texture {
-        public int depth { get; set; }
-        public static RenderTexture active { get; set; }
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public void Release() { }
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 
     public sealed class Texture2D : Texture {
@@ -66,12 +63,10 @@ namespace UnityEngine {
     }
 
     public sealed class Sprite : Object {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
             var s = new Sprite();
-            s.texture = texture; s.rect = rect; s.pivot = pivot;
+            s.rect = rect;
             return s;
         }
     }

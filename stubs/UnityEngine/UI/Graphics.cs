@@ -2,10 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 namespace UnityEngine {
-    public struct UIVertex {
-        public Vector3 position;
-        public Color32 color;
-    }
+    public struct UIVertex { }
 
     public sealed class CanvasGroup : Component {
         public float alpha { get; set; } = 1f;
