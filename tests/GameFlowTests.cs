@@ -80,7 +80,7 @@ public class GameFlowTests
         Sim.NoErrors();
     }
 
-    // J15 pause, resume, restart, settings, leaderboards: the pause screen freezes the game, resume counts down, restart asks first.
+    // J15 pause (also on leaving the app), resume, restart, settings, leaderboards: the pause screen freezes the game, resume counts down, restart asks first.
     [Fact]
     public void PauseResumeRestartSettingsAndLeaderboards()
     {
@@ -105,6 +105,10 @@ public class GameFlowTests
         Assert.False(PauseController.isOpen);
         Assert.True(Play.Car.getDistance() < 0.01f);
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 5f));
+
+        // Leaving the app mid-ride pauses it.
+        Host.ApplicationPause(true);
+        Assert.True(PauseController.isOpen);
 
         input.settingsClicked();
         Assert.True(SettingsController.isOpen);

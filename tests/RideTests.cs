@@ -154,6 +154,11 @@ public class RideTests
         Host.SetKey(KeyCode.UpArrow, false);
         Host.Step();
         Assert.False(InputController.isGasPressed);
+        // Tilt: the device leaning right steers right.
+        DataController.instance.controlMode = ControlMode.ACCELEROMETER;
+        Host.acceleration = new Vector3(0.5f, 0, 0);
+        Host.Run(0.5f);
+        Assert.True(InputController.steeringAngle > 0.9f, "steering " + InputController.steeringAngle);
         Sim.NoErrors();
     }
 
