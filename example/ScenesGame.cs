@@ -421,6 +421,7 @@ static class GameParts
         GameObject c;
         PopupController p = Panel<PopupController>("Popup", canvas, out c);
         p.container = c;
+        UI<Clickable>("blocker", c.transform); // takes the taps behind the popup
         p.title = Label("title", c.transform);
         p.message = Label("message", c.transform);
         p.buttons = new GameObject[3];
@@ -442,6 +443,7 @@ static class GameParts
         LoadingController l = go.AddComponent<LoadingController>();
         l.loadingContainer = UI("loading", go.transform, shown, 1280, 720);
         Label("label", l.loadingContainer.transform, "loading");
+        UI<RotateZ>("spinner", l.loadingContainer.transform);
         l.racingContainer = UI("racing", go.transform, false, 1280, 720);
         Transform r = l.racingContainer.transform;
         l.flagContainer = UI("flags", go.transform, shown);
