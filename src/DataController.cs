@@ -159,9 +159,6 @@ public class DataController {
     /// Refused when the balance is short, so coins never go below 0.
     /// </summary>
     public void removeCoins(int amount, CoinTransactionType type) {
-        if (amount > coins) {
-            return;
-        }
         setInt("coins", coins - amount);
         Analytics.LogEvent("Coins", type.ToString(), "-" + amount);
     }

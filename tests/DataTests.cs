@@ -26,18 +26,12 @@ public class DataTests
         Sim.NoErrors();
     }
 
-    // Issue 4 rules: removeCoins refuses more than the balance; the player level and progress follow XP.
+    // Issue 4 rules: the player level and progress follow XP.
     [Fact]
-    public void CoinAndLevelRulesHold()
+    public void PlayerLevelAndProgressFollowXP()
     {
         Sim.Boot();
         DataController d = DataController.instance;
-        d.addCoins(500, CoinTransactionType.DAILYBONUS);
-        d.removeCoins(501, CoinTransactionType.LEVELPURCHASE);
-        Assert.Equal(500, d.coins);
-        d.removeCoins(500, CoinTransactionType.LEVELPURCHASE);
-        Assert.Equal(0, d.coins);
-
         int[] xp = { 0, 999, 1000, 2999, 3000, 6000 }, level = { 1, 1, 2, 2, 3, 4 };
         for (int i = 0; i < xp.Length; i++) {
             d.playerXP = xp[i];

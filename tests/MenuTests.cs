@@ -176,6 +176,47 @@ public class MenuTests
         Sim.NoErrors();
     }
 
+    // J22 starter pack paid (the billing stand-in's test switch): coins, tickets and the pack's bike, and the offer ends.
+    [Fact]
+    public void StarterPackPaidGivesItsContentsAndEndsTheOffer()
+    {
+        Sim.Menu();
+        StarterPackController.display();
+        Host.Run(0.5f);
+        int coins = DataController.instance.coins, tickets = DataController.instance.tickets;
+        GarnodorTools.IAB.testPurchaseSucceeds = true;
+        try { StarterPackController.instance.buttonBuyClicked(); } finally { GarnodorTools.IAB.testPurchaseSucceeds = false; }
+        Host.Step();
+        Host.ReloadPlayerPrefs();
+        Assert.Equal(coins + 10000, DataController.instance.coins);
+        Assert.Equal(tickets + 10, DataController.instance.tickets);
+        Assert.True(DataController.instance.isCarPurchased("ducati_monster_1200"));
+        Assert.Equal("ducati_monster_1200", DataController.instance.lastSelectedCarModel);
+        Assert.Equal(1, DataController.instance.installTimeStamp);
+        Assert.False(StarterPackController.isOpen);
+        Assert.False(PopupController.instance.container.activeSelf);
+        Sim.NoErrors();
+    }
+
+    // J23 customizable mode bought on the map (billing's test switch): the mode unlocks and the map shows its settings.
+    [Fact]
+    public void CustomizableModeBoughtOnTheMapUnlocksIt()
+    {
+        Sim.Menu();
+        MenuController.instance.buttonPlayClicked();
+        MapController map = MapController.instance;
+        map.customizableToggle.isOn = true;
+        Assert.True(map.customizableContainer.activeSelf);
+        GarnodorTools.IAB.testPurchaseSucceeds = true;
+        try { StoreController.buyCustomizableMode(); } finally { GarnodorTools.IAB.testPurchaseSucceeds = false; }
+        Host.ReloadPlayerPrefs();
+        Assert.False(DataController.instance.customizableModeLocked);
+        Assert.False(map.customizableContainer.activeSelf);
+        Assert.Equal(GameType.Customizable, ApplicationController.currentGameType);
+        Assert.Equal(GameType.Customizable, DataController.instance.selectedGameType);
+        Sim.NoErrors();
+    }
+
     // J23 customizable mode: try the locked mode, set it up through its widgets, start; the game over then offers to buy it.
     [Fact]
     public void CustomizableModeSetupIsSavedAndStartsTheGame()

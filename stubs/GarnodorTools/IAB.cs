@@ -1,4 +1,5 @@
-// Stand-in for in-app billing (GarnodorTools.IAB): no store here, so every purchase answers unpaid and no price is known.
+// Stand-in for in-app billing (GarnodorTools.IAB): no store here, so every purchase answers unpaid (only a test may set
+// testPurchaseSucceeds) and no price is known.
 using System;
 using UnityEngine;
 
@@ -6,10 +7,13 @@ namespace GarnodorTools
 {
     public static class IAB
     {
+        // Set by a test's own call only: no start, setting or command sets it.
+        public static bool testPurchaseSucceeds;
+
         public static void purchaseProduct(string productId, string productType, Action<bool, string> callback)
         {
-            Debug.Log("IAB: purchase " + productId + " (" + productType + "): not paid");
-            callback(false, "Billing is not available.");
+            Debug.Log("IAB: purchase " + productId + " (" + productType + "): " + (testPurchaseSucceeds ? "paid (test)" : "not paid"));
+            callback(testPurchaseSucceeds, testPurchaseSucceeds ? "" : "Billing is not available.");
         }
 
         public static string getPrice(string productId)
