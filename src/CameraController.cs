@@ -323,7 +323,7 @@ public class CameraController : MonoBehaviour
 			}
 			camFieldofView = currentCameraSettings.fov + 5;
 		}
-		else if(acceleration > 0.5f) {
+		else if(acceleration > 0.4f) {
 			shakeIntensity = carController.currentSpeed * 0.0002f;
 			camFieldofView = currentCameraSettings.fov - 5f;
 		}

@@ -130,8 +130,8 @@ public class DailyBonusController : MonoBehaviour
         {
             dailyBonuses[i].coinLabel.text = dailyBonuses[i].coins.ToString();
             dailyBonuses[i].ticketLabel.text = dailyBonuses[i].tickets.ToString();
-            // From day 6 on, the last slot stays highlighted.
-            dailyBonuses[i].selection.SetActive(Mathf.Min(nextBonusDayNumber, 6) == i);
+            // Day n is slot n - 1; from day 7 on, the last slot stays highlighted.
+            dailyBonuses[i].selection.SetActive(Mathf.Min(nextBonusDayNumber - 1, 6) == i);
 
             if (dailyBonuses[i].dayLabel != null)
             {
@@ -174,9 +174,9 @@ public class DailyBonusController : MonoBehaviour
     /// </summary>
     DailyBonus bonusForDay(int daynumber)
     {
-        if (daynumber < dailyBonuses.Count)
+        if (daynumber <= dailyBonuses.Count)
         {
-            return dailyBonuses[daynumber];
+            return dailyBonuses[daynumber - 1];
         }
         else
         {

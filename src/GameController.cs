@@ -691,6 +691,7 @@ public class GameController : MonoBehaviour
         currentOppositeLaneDuration = 0;
         currentHighSpeedDuration = 0;
         finalWrongLaneDuration = 0;
+        finalMaxSpeed = 0;
 
         frontLiftTimeLeft = 30;
         frontLiftTotalTime = 30;
@@ -959,9 +960,10 @@ public class GameController : MonoBehaviour
                     // Real time of finishing. requestMultiplayerRematch only asks the opponent for
                     // a rematch within 10 seconds of this.
                     multiplayerRealFinishTime = Time.realtimeSinceStartup;
-                    // The ending animation's flag is true when the opponent has not yet passed the
-                    // target distance at this moment, meaning this player got there first.
-                    multiplayerUIController.DisplayEndingAnimation(!(opponentController.getPosition().z > MultiplayerConnection.SelectedRoomType.TargetDistance * 1000));
+                    // The ending animation's flag is true when the opponent's replayed finish
+                    // (which sets multiplayerOpponentFinishTime) has not come yet, meaning this
+                    // player got there first.
+                    multiplayerUIController.DisplayEndingAnimation(!(multiplayerOpponentFinishTime > 0));
                     soundController.fadeOutCarEngineVolume();
                     gameStatus = GameStatus.GAMEOVER;
 
@@ -1013,11 +1015,6 @@ public class GameController : MonoBehaviour
                     //Handle crashes near player (only for animation with AI)
                     if (Mathf.Abs(multiplayerTrafficController.aiControllers[crashData.AIIndex].aiTransform.position.z - opponentController.transform.position.z) < 10)
                     {
-                        // Recording is turned off here and is only turned back on in Start, so
-                        // from this point on the rest of this player's events are not added to
-                        // multiplayerDataEvents.
-                        isRecording = false;
-
                         // On a rear hit the AI car takes the opponent's speed, so it moves along
                         // with the car that hit it.
                         if (crashData.CollisionType == CollisionType.BACK)

@@ -439,9 +439,9 @@ public class InputController : MonoBehaviour {
     private void Update() {
         #region Keyboard input
         
-        // && binds tighter than ||, so joystick button 9 acts here even during a scenario; only
-        // Escape is blocked then. The checks go from the topmost open screen down to pausing.
-        if (GameController.gameStatus != GameStatus.SCENARIO && Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(KeyCode.JoystickButton9)) {
+        // Neither Escape nor joystick button 9 acts during a scenario. The checks go from the
+        // topmost open screen down to pausing.
+        if (GameController.gameStatus != GameStatus.SCENARIO && (Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(KeyCode.JoystickButton9))) {
             if (TutorialController.isOpen) {
                 TutorialController.closeActiveTutorial();
             } else if (RacingUIController.isOpen) {

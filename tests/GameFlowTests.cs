@@ -101,9 +101,11 @@ public class GameFlowTests
         input.restartClicked();
         Assert.True(PopupController.instance.container.activeSelf);
         Assert.Equal(I2.Loc.ScriptLocalization.areyousuretorestart, PopupController.instance.message.text);
+        Assert.True(GameController.getFinalMaxSpeed() > 50);
         PopupController.instance.buttonClicked(1);
         Assert.False(PauseController.isOpen);
         Assert.True(Play.Car.getDistance() < 0.01f);
+        Assert.Equal(0f, GameController.getFinalMaxSpeed());
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 5f));
 
         // Leaving the app mid-ride pauses it.
@@ -249,7 +251,8 @@ public class GameFlowTests
         Sim.NoErrors();
     }
 
-    // J20 multiplayer replay and rematch (issue 9): the saved game is the next opponent; a rematch without coins offers the store.
+    // J20 multiplayer replay and rematch (issue 9): the saved game is the next opponent, its crash and finish replayed; an
+    // opponent that finished first wins; a rematch without coins offers the store.
     [Fact]
     public void ASavedMultiplayerGameIsReplayedAndARematchWithoutCoinsOffersTheStore()
     {
@@ -260,7 +263,6 @@ public class GameFlowTests
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.GAMEOVER, 120f));
         List<float> track = new List<float>(GameController.multiplayerDataCar);
         float crashAt = GameController.multiplayerDataEvents.First(e => e.DataType == 1).Time;
-        float finishAt = GameController.multiplayerDataEvents.First(e => e.DataType == 3).Time;
 
         Assert.True(MultiplayerConnection.JoinRoom(0));
         Host.LoadScene("game");
@@ -271,10 +273,18 @@ public class GameFlowTests
         float t = GameController.gameTime;
         int i = Enumerable.Range(0, track.Count / 5).Last(k => track[5 * k] <= t && (k == 0 || track[5 * k] >= track[5 * k - 5]));
         Assert.InRange(opponent.getPosition().z, track[5 * i + 2] - 5, track[5 * i + 2] + 10);
+        Assert.InRange(GameController.opponentScore, track[5 * i + 4], track[5 * i + 9]);
         Assert.True(Host.RunUntil(() => opponent.carStatus == CarStatus.CRASHED, crashAt + 1));
-        Assert.True(Host.RunUntil(() => GameController.multiplayerOpponentFinishTime > 0, finishAt + 1));
-
+        // This player brakes until the opponent's recorded finish (issue 16.6: a lost race shows second place).
+        Host.SetKey(KeyCode.DownArrow, true);
+        Assert.True(Host.RunUntil(() => GameController.multiplayerOpponentFinishTime > 0, 120f));
+        Host.SetKey(KeyCode.DownArrow, false);
         Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.GAMEOVER, 120f));
+        Assert.True(GameController.instance.multiplayerUIController.secondGO.activeSelf);
+        Assert.False(GameController.instance.multiplayerUIController.firstGO.activeSelf);
+        // Issue 16.5: the replayed crash did not stop this player's recording.
+        Assert.Contains(GameController.multiplayerDataEvents, e => e.DataType == 3);
+
         Assert.True(DataController.instance.coins < MultiplayerConnection.SelectedRoomType.Bet);
         InputController.instance.restartClicked();
         Assert.Equal(I2.Loc.ScriptLocalization.notenoughcoinsforroom, PopupController.instance.message.text);

@@ -17,6 +17,12 @@ public class MenuTests
         Assert.True(Host.RunUntil(() => TutorialController.isOpen, 10f));
         Assert.Equal(0f, Time.timeScale);
         TutorialController.closeActiveTutorial();
+        // A gamepad's Start during the intro does nothing (issue 16.3).
+        Host.Run(0.5f);
+        Host.SetKey(KeyCode.JoystickButton9, true);
+        Host.Step();
+        Host.SetKey(KeyCode.JoystickButton9, false);
+        Sim.NoErrors();
         Host.SetKey(KeyCode.UpArrow, true);
         GameObject busted = Sim.Find<ScenarioController>().busted;
         bool arrested = Host.RunUntil(() => busted.activeSelf, 60f);
@@ -128,6 +134,7 @@ public class MenuTests
             Sim.Menu();
             Assert.True(DailyBonusController.isOpen);
             int day1 = HighlightedDay(), coins = DataController.instance.coins;
+            Assert.Equal(0, day1);
             DailyBonusController.instance.claimBonus();
             Assert.False(DailyBonusController.isOpen);
             Assert.Equal(DailyBonusController.instance.dailyBonuses[day1].coins, DataController.instance.coins - coins);

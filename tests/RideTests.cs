@@ -180,6 +180,11 @@ public class RideTests
         Host.Run(1f);
         Assert.True(car.currentSpeed < speed - 10, "braking " + speed + " -> " + car.currentSpeed);
         Assert.Equal(CarStatus.NORMAL, car.carStatus);
+        // A held brake narrows the view.
+        Camera cam = CameraController.instance.cam;
+        float fov = cam.fieldOfView;
+        Host.Run(3f);
+        Assert.True(cam.fieldOfView < fov - 3, "fov " + fov + " -> " + cam.fieldOfView);
         Sim.NoErrors();
     }
 
