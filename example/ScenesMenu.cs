@@ -165,6 +165,7 @@ public static partial class Scenes
         BuildDaily(canvas);
         BuildStarterPack(canvas);
         BuildTrainer(canvas, uiCam, garageButton);
+        BuildGarage(canvas, roadCam);
         GameParts.Loading(canvas, false);
         BuildScreens(canvas);
     }
@@ -391,6 +392,59 @@ public static partial class Scenes
         t.maskMaterial = Build.Mat("trainer_mask", "UI/Mask");
         t.printSound = Build.Clip("print", 0.05f);
         t.garageButton = garageButton;
+    }
+
+    // Garage screen (on the "Garage" object of BuildHome): name, PR, buy (with the price) or owned, select, a row a stat (value,
+    // next value, upgrade button with its price), the car list in a scroller whose drags reach the garage, and colour, decal
+    // and tyre toggles. Next, previous, back, buy, select and upgrade are the buttons a `call GarageController.button…` names.
+    static void BuildGarage(Transform canvas, RoadCameraController roadCam)
+    {
+        GarageController g = canvas.Find("Garage").GetComponent<GarageController>();
+        Transform root = g.container.transform;
+        g.roadCameraController = roadCam;
+        g.nameLabel = Label("Name", root);
+        g.prLabel = Label("PR", root);
+        g.buyButton = UI("BuyButton", root);
+        g.priceLabel = Label("Price", g.buyButton.transform);
+        g.ownedGO = UI("Owned", root);
+        g.selectButton = UI("SelectButton", root);
+        foreach (string n in new[] { "NextButton", "PreviousButton", "BackButton" }) UI(n, root);
+        string[] stats = { "MaxSpeed", "Acceleration", "Handling", "Braking", "Nitro" };
+        g.statValues = new Text[5]; g.statNextValues = new Text[5]; g.statPrices = new Text[5]; g.upgradeButtons = new GameObject[5];
+        for (int i = 0; i < 5; i++) {
+            Transform row = UI(stats[i], root).transform;
+            g.statValues[i] = Label("value", row);
+            g.statNextValues[i] = Label("next", row);
+            g.upgradeButtons[i] = UI("UpgradeButton", row);
+            g.statPrices[i] = Label("price", g.upgradeButtons[i].transform);
+        }
+
+        CarData[] cars = ApplicationController.instance.cars;
+        ScrollRect scroll = Build.Add<ScrollRect>(UI("CarList", root, new Vector2(screen.x, 120)));
+        scroll.vertical = false;
+        scroll.content = UI("Content", scroll.transform, new Vector2(200 * cars.Length, 120)).GetComponent<RectTransform>();
+        DragTrigger drag = Build.Add<DragTrigger>(scroll.gameObject);
+        drag.begin = g.scrollBeginDrag;
+        drag.end = g.scrollEndDrag;
+        Choices("Bike", cars.Length, scroll.content, g.buttonCarClicked);
+        Choices("Color", cars[0].availableColors.Length, root, g.buttonColorClicked);
+        Choices("Decal", cars[0].availableDecals.Length, root, g.buttonDecalClicked);
+        Choices("Tire", cars[0].availableTires.Length, root, g.buttonTireClicked);
+    }
+
+    // Toggles <name>0..<name>count-1 in one group; turning one on calls clicked with its number.
+    static void Choices(string name, int count, Transform parent, Action<int> clicked)
+    {
+        ToggleGroup group = Build.Add<ToggleGroup>(UI(name + "s", parent));
+        for (int i = 0; i < count; i++) { int k = i; Tog(name + i, group.transform, group).onValueChanged.AddListener(on => { if (on) clicked(k); }); }
+    }
+
+    // What an EventTrigger on the scroller does: the event system's begin and end drag call the handlers the inspector names.
+    class DragTrigger : MonoBehaviour, UnityEngine.EventSystems.IBeginDragHandler, UnityEngine.EventSystems.IEndDragHandler
+    {
+        public Action begin, end;
+        public void OnBeginDrag(UnityEngine.EventSystems.PointerEventData e) { begin(); }
+        public void OnEndDrag(UnityEngine.EventSystems.PointerEventData e) { end(); }
     }
 
     // Store screen, then the popup and settings screens the game scene has too.

@@ -7,5 +7,7 @@ public enum CoinTransactionType
     DAILYBONUS,
     STARTERPACK,
     LEVELPURCHASE,
-    MULTIPLAYERBET
+    MULTIPLAYERBET,
+    CARPURCHASE,
+    CARUPGRADE
 }

@@ -132,6 +132,8 @@ public class GameFlowTests
         Host.Run(0.5f);
         Assert.Equal("mainmenu", Application.loadedLevelName);
         Assert.True(GarageController.instance.container.activeSelf);
+        Assert.True(GarageCameraController.instance.camera.enabled);
+        Assert.False(Sim.Find<RoadCameraController>().currentCar.gameObject.activeSelf);
 
         Play.Game(GameType.Multiplayer, () => MultiplayerConnection.JoinRoom(0));
         InputController.instance.nextClicked();

@@ -296,6 +296,38 @@ public class MenuTests
         Sim.NoErrors();
     }
 
+    // J29 garage screen (issue 18): a bought bike is selected, its nitro upgrade gives the next game's bike a larger tank; an
+    // upgrade with too few coins offers the coin store and changes nothing.
+    [Fact]
+    public void GarageBuysSelectsAndUpgradesTheBikeTheNextGameRides()
+    {
+        Sim.Menu();
+        DataController d = DataController.instance;
+        d.addCoins(18000, CoinTransactionType.DAILYBONUS);
+        GarageController g = GarageController.instance;
+        g.display();
+        g.buttonBrowseClicked(1);
+        g.buttonBuyClicked();
+        g.buttonBrowseClicked(-1);
+        g.buttonSelectClicked();
+        g.buttonBrowseClicked(1);
+        g.buttonSelectClicked();
+        Assert.Equal("yamaha_yzf_r1", d.lastSelectedCarModel);
+        g.buttonUpgradeClicked(4);
+        g.buttonUpgradeClicked(4);
+        Assert.True(PopupController.instance.container.activeSelf);
+        Assert.Equal(0, d.coins);
+        Assert.Equal(1, d.getNitroUpgradeLevelForCar("yamaha_yzf_r1"));
+        Assert.Equal("2", g.statValues[4].text);
+
+        Host.LoadScene("game");
+        Host.Step();
+        Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 20f));
+        Assert.Equal("yamaha_yzf_r1", GameController.carController.model);
+        Assert.Equal(2f, GameController.nitroTotalTime);
+        Sim.NoErrors();
+    }
+
     static void Drag(Touch t)
     {
         for (int i = 0; i < 10; i++) { Host.SetTouches(t); Host.Step(); }
