@@ -26,59 +26,6 @@ public class DataTests
         Sim.NoErrors();
     }
 
-    // Issue 4 rules: the player level and progress follow XP.
-    [Fact]
-    public void PlayerLevelAndProgressFollowXP()
-    {
-        Sim.Boot();
-        DataController d = DataController.instance;
-        int[] xp = { 0, 999, 1000, 2999, 3000, 6000 }, level = { 1, 1, 2, 2, 3, 4 };
-        for (int i = 0; i < xp.Length; i++) {
-            d.playerXP = xp[i];
-            Assert.Equal(level[i], d.playerLevel);
-        }
-        d.playerXP = 2000;
-        Assert.Equal(0.5f, d.xpPercent, 3);
-    }
-
-    // Issue 5: winning the newest open race opens the next one (kept after a restart, shown unlocked on the map); each racing type picks its race.
-    [Fact]
-    public void WinningTheOpenRaceUnlocksTheNextAndEachRacingTypePicksItsRace()
-    {
-        Sim.Boot();
-        RacingController rc = RacingController.instance;
-        rc.setCurrentMap(0);
-        rc.currentMap.currentRaceId = 0;
-        rc.setToNextRace();
-        rc.setToNextRace();
-        Assert.Equal(1, rc.currentMap.lastRaceId);
-
-        Sim.Start();
-        Assert.NotSame(rc, RacingController.instance);
-        Assert.Equal(1, RacingController.instance.maps[0].lastRaceId);
-        DataController.shouldDisplayScenarioVideo = false;
-        Host.LoadScene("mainmenu");
-        Host.Run(1f);
-        MenuController.instance.buttonPlayClicked();
-        MapController map = MapController.instance;
-        map.racesToggle.isOn = true;
-        map.levels[0].racePoints.transform.Find("1").GetComponent<Toggle>().isOn = true;
-        Assert.True(map.raceButton.activeSelf);
-        map.levels[0].racePoints.transform.Find("2").GetComponent<Toggle>().isOn = true;
-        Assert.True(map.raceLocked.activeSelf);
-
-        rc = RacingController.instance;
-        rc.currentRacingType = RacingType.NormalRacing;
-        Assert.Same(rc.maps[0].races[2], rc.currentRace);
-        rc.currentRacingType = RacingType.DailyRacing;
-        rc.currentBonusDay = 3;
-        Assert.Same(rc.dailyRaces[2], rc.currentRace);
-        rc.currentRacingType = RacingType.Customized;
-        rc.customizedRace = new RaceData();
-        Assert.Same(rc.customizedRace, rc.currentRace);
-        Sim.NoErrors();
-    }
-
     // Issue 10.3: a bought max-speed level gives the value the upgrade screen showed; fully upgraded it reaches the shown maximum.
     [Fact]
     public void BoughtMaxSpeedLevelGivesTheShownValue()

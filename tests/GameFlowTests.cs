@@ -49,6 +49,11 @@ static class Play
 
 public class GameFlowTests
 {
+    static int Label(UnityEngine.UI.Text t)
+    {
+        return int.Parse(t.text.Trim('+', 'C'), System.Globalization.NumberStyles.AllowThousands);
+    }
+
     // J14 crash, extra life and continue: the offer after a crash; a ticket continues the ride, declining or no ticket ends it.
     [Fact]
     public void ACrashOffersToContinueForATicketOrEndsTheRun()
@@ -147,22 +152,31 @@ public class GameFlowTests
         Sim.NoErrors();
     }
 
-    // J16 game-over coins, XP and high scores (issue 10.2 "1,234C" labels; issue 10.6 distance leaderboard).
+    // J16 game-over coins, XP and high scores (issue 10.2 "1,234C" labels; issue 10.6 distance leaderboard): the rows add
+    // up to the coins paid; the level and its bar follow the XP.
     [Fact]
     public void GameOverPaysCoinsAndXPAndSavesTheHighScore()
     {
         Play.Game(GameType.Missions);
         PGS.SignIn();
         Host.Run(8f);
+        for (int i = 0; i < 3; i++) GameController.playerMadeNearPass(1f);
         GameController.selfScore = 99999;
         Play.EndRun();
         GameOverController g = GameOverController.instance;
         int total = (int)(GameController.getFinalScore() * 0.01f) + GameController.getFinalTotalCoins();
         Assert.True(total >= 1000);
         Assert.Equal("999C", g.scoreCoinsLabel.text);
+        Assert.Equal("3", g.nearpassPointsLabel.text);
+        Assert.Equal("+60C", g.nearpassCoinsLabel.text);
+        int rows = Label(g.scoreCoinsLabel) + Label(g.distanceCoinsLabel) + Label(g.nearpassCoinsLabel) + Label(g.highspeedCoinsLabel)
+                 + Label(g.frontliftCoinsLabel) + Label(g.eliminateCoinsLabel);
+        Assert.Equal(rows, total);
         Assert.Equal(total.ToString("N0") + "C", g.totalCoinsLabel.text);
         Assert.Matches(@"^\d{1,3}(,\d{3})+C$", g.totalCoinsLabel.text);
         Assert.Equal("+3329X", g.levelXPLabel.text);
+        Assert.Equal("3", g.levelLabel.text);
+        Assert.Equal(329f / 3000, g.levelBar.fillAmount, 3);
         Assert.Equal((long)(GameController.getFinalDistance() * 100), PGS.Scores["YOUR_LEADERBOARD_ID_DISTANCE"]);
         Assert.True(PGS.Scores["YOUR_LEADERBOARD_ID_DISTANCE"] > 0);
         Host.ReloadPlayerPrefs();

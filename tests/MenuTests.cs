@@ -13,8 +13,7 @@ public class MenuTests
     public void ScenarioIntroEndsInAnArrestAndTheMenu()
     {
         Sim.Boot();
-        Assert.True(Host.RunUntil(() => Application.loadedLevelName == "scenario", 3f));
-        Assert.True(Host.RunUntil(() => TutorialController.isOpen, 10f));
+        Assert.True(Host.RunUntil(() => Sim.Find<TutorialController>() != null && TutorialController.isOpen, 13f));
         Assert.Equal(0f, Time.timeScale);
         TutorialController.closeActiveTutorial();
         // A gamepad's Start during the intro does nothing (issue 16.3).
@@ -114,6 +113,8 @@ public class MenuTests
         MenuController.instance.buttonPlayClicked();
         MapController map = MapController.instance;
         map.racesToggle.isOn = true;
+        map.levels[0].racePoints.transform.Find("1").GetComponent<Toggle>().isOn = true;
+        Assert.True(map.raceLocked.activeSelf);
         map.levels[0].racePoints.transform.Find("0").GetComponent<Toggle>().isOn = true;
         Assert.True(map.raceButton.activeSelf);
         map.gotoRace();

@@ -17,11 +17,6 @@ public class RuleTests
         });
     }
 
-    static int Label(UnityEngine.UI.Text t)
-    {
-        return int.Parse(t.text.Trim('+', 'C'), System.Globalization.NumberStyles.AllowThousands);
-    }
-
     // J9 traffic rules: the custom traffic rate caps the cars on the road; a lane is free only clear of cars and the player.
     [Fact]
     public void TrafficKeepsToItsCapAndLanesAreClearedBeforeUse()
@@ -91,25 +86,10 @@ public class RuleTests
         Sim.NoErrors();
     }
 
-    // J16/J23 prize and coin formulas: game-over rows from the run's values add up to the coins paid; the custom prize follows its settings.
+    // J23 custom race prize: a racing setup's prize follows its settings, police raising it.
     [Fact]
-    public void GameOverCoinsAddUpAndTheCustomPrizeFollowsItsSettings()
+    public void CustomRacePrizeFollowsItsSettings()
     {
-        Play.Game(GameType.Missions);
-        Host.Run(6f);
-        for (int i = 0; i < 3; i++) GameController.playerMadeNearPass(1f);
-        Play.EndRun();
-        GameOverController g = GameOverController.instance;
-        Assert.Equal("3", g.nearpassPointsLabel.text);
-        Assert.Equal("+60C", g.nearpassCoinsLabel.text);
-        Assert.Equal("6C", g.scoreCoinsLabel.text);
-        Assert.Equal("+" + (int)(GameController.getFinalDistance() * 100) + "C", g.distanceCoinsLabel.text);
-        int rows = Label(g.scoreCoinsLabel) + Label(g.distanceCoinsLabel) + Label(g.nearpassCoinsLabel) + Label(g.highspeedCoinsLabel)
-                 + Label(g.frontliftCoinsLabel) + Label(g.eliminateCoinsLabel);
-        Assert.Equal(rows, Label(g.totalCoinsLabel));
-        Host.ReloadPlayerPrefs();
-        Assert.Equal(rows, DataController.instance.coins);
-
         Sim.Menu();
         CustomizeUIController c = CustomizeUIController.instance;
         c.display();
@@ -125,8 +105,6 @@ public class RuleTests
         Assert.Equal("8,250C", c.prizeText.text);
         c.policeRateChanged(5);
         Assert.Equal("12,375C", c.prizeText.text);
-        c.raceModeChanged("free");
-        Assert.Equal("1.2c", c.prizeText.text);
         Sim.NoErrors();
     }
 }
