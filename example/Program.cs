@@ -185,6 +185,7 @@ public static class Program
             case UnityEngine.UI.Toggle tg: return tg.isOn ? "checked" : "unchecked";
             case UnityEngine.UI.Slider sl: return sl.value.ToString("0.###");
             case GameObject go: return go.activeInHierarchy ? "on" : "off";
+            case AudioSource a: return "AudioSource on " + a.gameObject.name + " (volume " + a.volume.ToString("0.##") + (a.isPlaying ? ", playing)" : ")");
             case Component c: return c.GetType().Name + " on " + c.gameObject.name;
             case Object uo: return uo.GetType().Name + " " + uo.name;
             case IList list when depth == 0:

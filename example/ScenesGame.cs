@@ -102,7 +102,7 @@ static class GameParts
         public TutorialController tutorial;
     }
 
-    static Common Shared()
+    static Common Shared(SoundController sc)
     {
         Common s = new Common();
         s.canvas = UI("Canvas", null, true, 1280, 720).transform;
@@ -136,9 +136,7 @@ static class GameParts
         sw.wheelTransform = Build.Go("SteeringWheel", uiCam, 0, -3, 10).transform;
 
         // Sound: car, nitro, wind and music sources and one pool per AudioType.
-        GameObject sgo = Build.Go("SoundController", (Transform)null);
-        SoundController sc = s.sound = Build.Add<SoundController>(sgo);
-        sc.enabled = false;
+        GameObject sgo = (s.sound = sc).gameObject;
         sc.audioCarEngine = Source("CarEngine", sgo.transform, true);
         sc.audioCarEngineLoad = Source("CarEngineLoad", sgo.transform, true);
         sc.audioCarNitroStart = Source("NitroStart", sgo.transform, false, 0.5f);
@@ -247,10 +245,12 @@ static class GameParts
     // ---- game scene ----
     public static void Game()
     {
-        // Created first, so its Start (which spawns the level and the player's car) runs before the other scripts' Start.
+        // Created first, so its Start (which spawns the level and the player's car) runs before the other scripts' Start;
+        // only SoundController's Start goes before it, so the music volume is read before the game fades the music in.
+        SoundController sound = Build.Add<SoundController>(Build.Go("SoundController", (Transform)null));
         GameObject gcGO = Build.Go("GameController", (Transform)null);
         GameController gc = Build.Add<GameController>(gcGO);
-        Common s = Shared();
+        Common s = Shared(sound);
         Transform canvas = s.canvas;
         GameObject c;
 
@@ -304,6 +304,17 @@ static class GameParts
         gc.policeUIController = police;
         gc.multiplayerUIController = multi;
         gc.extraLifeUIController = extra;
+
+        // Cockpit (after GameController, whose Start spawns the bike it rides on): the wheel with the driver, and the speed
+        // (0..300) and RPM (0..3000) needles turning 0..270 degrees.
+        CockpitController cockpit = Build.Add<CockpitController>(Build.Go("Cockpit", (Transform)null));
+        cockpit._transform = cockpit.transform;
+        cockpit.driverPrefab = Host.BuildAsset(() => Build.Mesh("Driver", null, "Rider/Body").gameObject);
+        cockpit.wheelTransform = Build.Mesh("wheel", cockpit.transform, "Car/Dashboard", 0, 1.1f, 0.5f).transform;
+        cockpit.pinForSpeed = Build.Mesh("pinForSpeed", cockpit.transform, "Car/Dashboard", -0.1f, 1.2f, 0.6f).transform;
+        cockpit.pinForRPM = Build.Mesh("pinForRPM", cockpit.transform, "Car/Dashboard", 0.1f, 1.2f, 0.6f).transform;
+        cockpit.curveForSpeed = Build.Curve(0, 0, 300, 270);
+        cockpit.curveForRPM = Build.Curve(0, 0, 3000, 270);
 
         // Developer screenshots (R toggles capture).
         CaptureScreen cap = Build.Add<CaptureScreen>("CaptureScreen", null);
@@ -468,20 +479,25 @@ static class GameParts
     // ---- scenario scene ----
     public static void Scenario()
     {
-        // Created first, so its Start (player car, hidden controls) runs before the other scripts' Start.
+        // Created first, so its Start (player car, hidden controls) runs before the other scripts' Start; only
+        // SoundController's Start goes before it, as in the game scene.
+        SoundController sound = Build.Add<SoundController>(Build.Go("SoundController", (Transform)null));
         GameObject go = Build.Go("Scenario", (Transform)null);
         ScenarioController sc = Build.Add<ScenarioController>(go);
-        Common s = Shared();
+        Common s = Shared(sound);
         sc.inGameController = s.hud;
         sc.soundController = s.sound;
         sc.cameraController = s.cam;
         sc.mainCamera = s.camGO;
         sc.controls = s.input.gameObject;
 
-        // Intro cutscene (scenario_1 hands over to the player) and arrest (scenario_2 goes to the menu), as animation events.
+        // Intro cutscene (scenario_1 hands over to the player) and arrest (scenario_2 fades to black in 1 s, then goes to the
+        // menu), as animation events.
         sc.anim = Build.Add<Animation>(go);
         sc.anim.AddClip(Clip("scenario_1", 6, "goToPlayerControl"), "scenario_1");
-        sc.anim.AddClip(Clip("scenario_2", 5, "goToMenu"), "scenario_2");
+        AnimationClip arrest = Clip("scenario_2", 5, "goToMenu");
+        arrest.AddEvent(new AnimationEvent { time = 3.5f, functionName = "hideScreen", floatParameter = 1 });
+        sc.anim.AddClip(arrest, "scenario_2");
         sc.carAudio = Source("carAudio", go.transform, true);
         sc.music = Source("music", go.transform, true, 60);
 

@@ -74,6 +74,15 @@ public class ApplicationController : MonoBehaviour {
         }
     }
 
+    /// <summary>
+    /// Asks billing for the store prices; pricesChanged tells the open screens once it has answered.
+    /// </summary>
+    public static void queryPrices() {
+        GarnodorTools.IAB.queryPrices(delegate {
+            if (pricesChanged != null) pricesChanged();
+        });
+    }
+
     #region Ads
 
     public static void cacheInterstitial() {

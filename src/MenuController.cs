@@ -15,6 +15,7 @@ public class MenuController : MonoBehaviour {
     public static MenuState menuState;
 
     private Queue<System.Action> startupActions = new Queue<System.Action>();
+    private bool homeShown;
 
     private static MenuController _instance;
 
@@ -54,6 +55,8 @@ public class MenuController : MonoBehaviour {
         }
         if (toGarage) GarageController.instance.display();
         if (toStore) StoreController.instance.display(StoreTypes.Coin);
+        // The screens' Buy labels follow once billing has answered.
+        ApplicationController.queryPrices();
 
         // Startup screens, one after the other.
         if (DataController.instance.shouldDisplayTrainerForScenario) {
@@ -92,6 +95,13 @@ public class MenuController : MonoBehaviour {
         if (menuState == MenuState.PLAYNOWSCREEN) {
             SharedMenusController.instance.displayCarArea();
             displayStarterPackIcon();
+            // Shown again: the bike rides back in and the level carousel turns to the level chosen on the map. The
+            // first time, both do that in their own Start.
+            if (homeShown) {
+                FindObjectOfType<RoadCameraController>().ShowMoto();
+                FindObjectOfType<ScrollSnap>().GotoLevel(DataController.instance.selectedLevel);
+            }
+            homeShown = true;
         } else if (menuState == MenuState.MODESELECT) {
             MapController.instance.display();
         } else if (menuState == MenuState.CUSTOMIZE) {
@@ -118,5 +128,6 @@ public class MenuController : MonoBehaviour {
         MenuSoundController.instance.playFromPool(AudioType.UI_CLICK);
         menuState = MenuState.MODESELECT;
         displayActiveScreen();
+        FindObjectOfType<RoadCameraController>().GoMoto();
     }
 }

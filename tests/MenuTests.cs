@@ -8,7 +8,8 @@ using Xunit;
 
 public class MenuTests
 {
-    // J2 scenario intro: cutscene, tutorial, ride into traffic, busted, then the menu; the intro is not shown again.
+    // J2 scenario intro: cutscene, tutorial, ride into traffic, busted, a fade to black, then the menu; the intro is not
+    // shown again.
     [Fact]
     public void ScenarioIntroEndsInAnArrestAndTheMenu()
     {
@@ -22,13 +23,17 @@ public class MenuTests
         bool arrested = Host.RunUntil(() => busted.activeSelf, 60f);
         Host.SetKey(KeyCode.UpArrow, false);
         Assert.True(arrested, "no traffic hit: bike at z " + ScenarioController.carController.carTransform.position.z);
-        Assert.True(Host.RunUntil(() => Application.loadedLevelName == "mainmenu", 10f));
+        Image black = Sim.Find<ScenarioController>().blackScreen;
+        float alpha = 0;
+        Assert.True(Host.RunUntil(() => { if (black != null) alpha = black.color.a; return Application.loadedLevelName == "mainmenu"; }, 10f));
+        Assert.Equal(1f, alpha);
         Sim.NoErrors();
         Host.ReloadPlayerPrefs();
         Assert.False(DataController.shouldDisplayScenarioVideo);
     }
 
-    // J3 menu bike showcase: the selected bike rides in with its rider; picking another bike swaps it.
+    // J3 menu bike showcase: the selected bike rides in with its rider, rides off on Play and in again back home; picking
+    // another bike swaps it.
     [Fact]
     public void MenuShowsTheSelectedBikeAndSwapsItWhenTheCarChanges()
     {
@@ -37,6 +42,12 @@ public class MenuTests
         Assert.Equal(DataController.instance.lastSelectedCarModel, bike.model);
         Assert.Single(bike.GetComponentsInChildren<RiderController>());
         Assert.True(Vector3.Distance(bike.carTransform.localPosition, new Vector3(2.52f, 0.02f, 8.17f)) < 0.5f);
+        MenuController.instance.buttonPlayClicked();
+        Host.Run(1f);
+        Assert.True(bike.carTransform.localPosition.z > 12f, "parked after Play");
+        MapController.instance.buttonBackClicked();
+        Host.Step();
+        Assert.True(bike.carTransform.localPosition.z < 0f, "not riding in again");
 
         DataController.instance.lastSelectedCarModel = "ducati_monster_1200";
         Host.Run(0.5f);
@@ -176,7 +187,8 @@ public class MenuTests
         Sim.NoErrors();
     }
 
-    // J23 customizable mode: try the locked mode, set it up through its widgets, start; the game over then offers to buy it.
+    // J23 customizable mode: the locked mode's Buy label, try it, set it up through its widgets, start; the game over then
+    // offers to buy it.
     [Fact]
     public void CustomizableModeSetupIsSavedAndStartsTheGame()
     {
@@ -184,6 +196,7 @@ public class MenuTests
         MenuController.instance.buttonPlayClicked();
         MapController.instance.customizableToggle.isOn = true;
         Assert.True(MapController.instance.customizableTryButton.activeInHierarchy);
+        Assert.Equal(ScriptLocalization.buy, MapController.instance.customizablePrice.text);
         MapController.instance.tryCustomizableMode();
         CustomizeUIController c = CustomizeUIController.instance;
         Assert.True(CustomizeUIController.isOpen);
@@ -314,7 +327,8 @@ public class MenuTests
         Host.SetTouches();
     }
 
-    // J30 level carousel: it opens on the selected level, GotoLevel and a drag both snap to a page and set its page toggle.
+    // J30 level carousel: it opens on the selected level, GotoLevel and a drag both snap to a page and set its page toggle;
+    // back from the map it turns to the level chosen there.
     [Fact]
     public void LevelCarouselSnapsToAPage()
     {
@@ -333,6 +347,11 @@ public class MenuTests
         scroll.OnEndDrag(e); snap.OnEndDrag(e);
         Host.Run(1.5f);
         Assert.True(Page(snap, 3));
+        MenuController.instance.buttonPlayClicked();
+        MapController.instance.mapToggles[1].isOn = true;
+        MapController.instance.buttonBackClicked();
+        Host.Run(1.5f);
+        Assert.True(Page(snap, 1));
         Sim.NoErrors();
     }
 

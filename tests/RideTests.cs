@@ -162,7 +162,8 @@ public class RideTests
         Sim.NoErrors();
     }
 
-    // J9 riding physics and gears: holding gas speeds the bike up through the gears and covers distance; braking slows it.
+    // J9 riding physics and gears: holding gas speeds the bike up through the gears and covers distance; braking slows it;
+    // the cockpit rides on the bike with its speed needle turned.
     [Fact]
     public void GasSpeedsUpThroughTheGearsAndBrakeSlowsDown()
     {
@@ -174,6 +175,9 @@ public class RideTests
         Assert.True(car.currentSpeed > speed + 30, "speed " + speed + " -> " + car.currentSpeed);
         Assert.True(car.currentGear > gear, "gear " + gear + " -> " + car.currentGear);
         Assert.True(car.getDistance() > distance);
+        CockpitController cockpit = Sim.Find<CockpitController>();
+        Assert.Same(car.transform, cockpit.transform.parent);
+        Assert.True(Mathf.Abs(Quaternion.Dot(Quaternion.Euler(321, 180, 0), cockpit.pinForSpeed.rotation)) < 0.99f, "speed needle at 0");
         Host.SetKey(KeyCode.UpArrow, false);
         Host.SetKey(KeyCode.DownArrow, true);
         speed = car.currentSpeed;
@@ -324,13 +328,15 @@ public class RideTests
         Sim.NoErrors();
     }
 
-    // J26 sound: the sfx and music settings set the engine and music sources (no music brings the wind); pausing fades the
-    // whole sound out while time stands still and resuming fades it back in.
+    // J26 sound: the first game's music plays at the saved volume; the sfx and music settings set the engine and music
+    // sources (no music brings the wind); pausing fades the whole sound out while time stands still and resuming fades it
+    // back in.
     [Fact]
     public void VolumeSettingsAndPauseFadeTheSound()
     {
         Sim.Game(GameType.Missions);
         SoundController sound = SoundController.instance;
+        Assert.Equal(1f, sound.audioMusic.volume);
         DataController.instance.musicVolume = 0.4f;
         Assert.Equal(0.4f, sound.audioMusic.volume);
         Assert.True(sound.audioMusic.isPlaying);

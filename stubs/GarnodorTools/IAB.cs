@@ -12,6 +12,13 @@ namespace GarnodorTools
             callback(false, "Billing is not available.");
         }
 
+        // The store's price query: no store here, so it answers at once with no prices.
+        public static void queryPrices(Action callback)
+        {
+            Debug.Log("IAB: price query answered, no prices");
+            callback();
+        }
+
         public static string getPrice(string productId)
         {
             return "";

@@ -5,6 +5,7 @@ namespace UnityEngine {
     public sealed class AnimationEvent {
         public float time { get; set; }
         public string functionName { get; set; }
+        public float floatParameter { get; set; }
     }
 
     public sealed class AnimationClip : Object {
@@ -24,8 +25,8 @@ namespace UnityEngine {
     }
 
     // Plays one state at a time on scaled time (ticked by a hidden AnimationPlayer script added on the first Play); events
-    // of the clip fire when its time passes them, sent to the MonoBehaviours on this object (as Unity's SendMessage);
-    // the clip stops at its end.
+    // of the clip fire when its time passes them, sent to the MonoBehaviours on this object (as Unity's SendMessage, with
+    // the event's floatParameter to a method that takes a float); the clip stops at its end.
     public sealed class Animation : Behaviour {
         List<AnimationState> m_States;
         List<AnimationState> States { get { if (m_States == null) m_States = new List<AnimationState>(); return m_States; } }
@@ -54,16 +55,18 @@ namespace UnityEngine {
             s.time = to;
             foreach (AnimationEvent e in s.clip.events) {
                 if (!s.enabled || this == null) return;
-                if (e.time >= from && (e.time < to || to >= s.length)) Send(e.functionName);
+                if (e.time >= from && (e.time < to || to >= s.length)) Send(e);
             }
             if (!s.enabled || this == null) return;
             if (to >= s.length) { s.enabled = false; s.time = 0f; }
         }
-        void Send(string method) {
+        void Send(AnimationEvent e) {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>()) {
                 if (b.gameObject != gameObject) continue;
-                MethodInfo m = b.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
+                MethodInfo m = b.GetType().GetMethod(e.functionName, flags, null, System.Type.EmptyTypes, null);
                 if (m != null) m.Invoke(b, null);
+                else if ((m = b.GetType().GetMethod(e.functionName, flags, null, new[] { typeof(float) }, null)) != null) m.Invoke(b, new object[] { e.floatParameter });
             }
         }
     }
