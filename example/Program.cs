@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
 
 public static class Example
@@ -32,7 +33,7 @@ public static class Program
         Host.dataPath = data;
         Host.ReloadPlayerPrefs();
         Example.RegisterAll();
-        if (!Console.IsInputRedirected) Console.WriteLine("commands: load <scene> | run <s> | key <KeyCode> down|up | call <Type>.<method> [args] | tap <toggle> | show <Type> | quit");
+        if (!Console.IsInputRedirected) Console.WriteLine("commands: load <scene> | run <s> | key <KeyCode> down|up | touch x,y[,dx,dy] ...|none | drag <object> <dx> <dy> | tilt <x> <y> <z> | call <Type>.<method> [args] | tap <toggle> | show <Type>|<object> | quit");
         string line = Console.ReadLine();
         if (line == null) { Boot(); return 0; }
         do {
@@ -75,10 +76,13 @@ public static class Program
                 Need(w, 3);
                 Host.SetKey(Parse<KeyCode>(w[1]), w[2] == "down" ? true : w[2] == "up" ? false : throw new ArgumentException("down or up, not " + w[2]));
                 break;
+            case "touch": Need(w, 2); Host.SetTouches(w[1] == "none" ? new Touch[0] : w.Skip(1).Select(Finger).ToArray()); break;
+            case "drag": Need(w, 4); Drag(w[1], new Vector2(Num(w[2]), Num(w[3]))); break;
+            case "tilt": Need(w, 4); Host.acceleration = new Vector3(Num(w[1]), Num(w[2]), Num(w[3])); break;
             case "call": Need(w, 2); Call(w); break;
             case "tap": Need(w, 2); Tap(w[1]); break;
             case "show": Need(w, 2); Show(w[1]); break;
-            default: throw new ArgumentException("unknown command '" + w[0] + "' (load, run, key, call, tap, show, quit)");
+            default: throw new ArgumentException("unknown command '" + w[0] + "' (load, run, key, touch, drag, tilt, call, tap, show, quit)");
         }
     }
 
@@ -108,12 +112,42 @@ public static class Program
     }
 
     // A finger's tap on a scene toggle: it flips (its group keeps one on) and the handler the scene wired runs.
+    // A toggle of that name wins over other objects of the same name; one that is not interactable takes no tap.
     static void Tap(string name)
     {
-        GameObject go = FindObject(name) ?? throw new ArgumentException("no scene object named " + name);
+        GameObject go = FindObject(name, g => g.GetComponent<UnityEngine.UI.Toggle>() != null)
+            ?? throw new ArgumentException(FindObject(name) == null ? "no scene object named " + name : name + " is not a toggle");
         UnityEngine.UI.Toggle toggle = go.GetComponent<UnityEngine.UI.Toggle>();
-        if (toggle == null) throw new ArgumentException(name + " is not a toggle");
+        if (!toggle.interactable) throw new ArgumentException(name + " is not interactable");
         toggle.isOn = !toggle.isOn;
+    }
+
+    // One finger of a touch command: x,y or x,y,dx,dy (position and movement this frame, in pixels).
+    static Touch Finger(string group)
+    {
+        float[] v = group.Split(',').Select(Num).ToArray();
+        if (v.Length != 2 && v.Length != 4) throw new ArgumentException("a finger is x,y or x,y,dx,dy, not " + group);
+        return new Touch { position = new Vector2(v[0], v[1]), deltaPosition = v.Length == 4 ? new Vector2(v[2], v[3]) : Vector2.zero };
+    }
+
+    // A finger's drag over the named object: begin-drag, then the move spread over ten frames, then end-drag,
+    // sent to the object's enabled drag handlers in component order (as the event system does).
+    static void Drag(string name, Vector2 move)
+    {
+        GameObject go = FindObject(name) ?? throw new ArgumentException("no scene object named " + name);
+        if (!go.activeInHierarchy) throw new ArgumentException(name + " is off");
+        Component[] hs = go.GetComponentsInChildren<Component>(false)
+            .Where(c => c.gameObject == go && (c is IBeginDragHandler || c is IDragHandler || c is IEndDragHandler) && (!(c is Behaviour b) || b.enabled)).ToArray();
+        if (hs.Length == 0) throw new ArgumentException(name + " has no drag handler");
+        PointerEventData data = new PointerEventData(null);
+        foreach (IBeginDragHandler h in hs.OfType<IBeginDragHandler>()) h.OnBeginDrag(data);
+        data.delta = move / 10;
+        for (int i = 0; i < 10; i++) {
+            foreach (IDragHandler h in hs.OfType<IDragHandler>()) h.OnDrag(data);
+            Host.Step();
+        }
+        foreach (IEndDragHandler h in hs.OfType<IEndDragHandler>()) h.OnEndDrag(data);
+        Console.WriteLine("dragged " + name + " by " + move + ": " + string.Join(", ", hs.Select(h => h.GetType().Name)));
     }
 
     static object Arg(string s, Type t)
@@ -136,12 +170,12 @@ public static class Program
         throw new ArgumentException("cannot pass '" + s + "' as " + t.Name);
     }
 
-    // The named scene object, active ones first (what GameObject.Find or an inspector reference would give).
-    static GameObject FindObject(string name)
+    // The named scene object (of those that fit, if given), active ones first (what GameObject.Find or an inspector reference would give).
+    static GameObject FindObject(string name, Func<GameObject, bool> fits = null)
     {
         GameObject inactive = null;
         foreach (GameObject go in AllObjects())
-            if (go.name == name) { if (go.activeInHierarchy) return go; if (inactive == null) inactive = go; }
+            if (go.name == name && (fits == null || fits(go))) { if (go.activeInHierarchy) return go; if (inactive == null) inactive = go; }
         return inactive;
     }
 
@@ -159,7 +193,12 @@ public static class Program
 
     static void Show(string typeName)
     {
-        Type type = FindType(typeName) ?? throw new ArgumentException("no type " + typeName);
+        Type type = FindType(typeName);
+        if (type == null) {
+            GameObject go = FindObject(typeName) ?? throw new ArgumentException("no type or scene object " + typeName);
+            Console.WriteLine(go.name + " " + Format(go) + ", position " + go.transform.position + ", rotation " + go.transform.eulerAngles);
+            return;
+        }
         Object obj = typeof(Object).IsAssignableFrom(type) ? Object.FindObjectOfType(type) : null;
         Console.WriteLine(type.Name + (obj != null ? " (" + obj.name + ")" : typeof(Component).IsAssignableFrom(type) ? " (none active)" : ""));
         if (obj != null)
@@ -188,13 +227,19 @@ public static class Program
             case Component c: return c.GetType().Name + " on " + c.gameObject.name;
             case Object uo: return uo.GetType().Name + " " + uo.name;
             case IList list when depth == 0:
-                return "[" + string.Join(", ", list.Cast<object>().Take(8).Select(x => Format(x, 1))) + (list.Count > 8 ? ", … " + list.Count : "") + "]";
+                string sep = list.Count > 0 && list[0] != null && IsData(list[0].GetType()) ? ",\n    " : ", ";
+                return "[" + string.Join(sep, list.Cast<object>().Take(8).Select(x => Format(x, 1))) + (list.Count > 8 ? ", … " + list.Count : "") + "]";
             case IList list: return list.GetType().Name + "(" + list.Count + ")";
         }
         Type t2 = v.GetType();
         if (t2.IsPrimitive || t2.IsEnum || t2.Namespace == "UnityEngine" || t2.IsValueType) return v.ToString();
+        // A serializable field object (a racer card, a race): its fields, one level deep.
+        if (depth < 2 && IsData(t2))
+            return t2.Name + " { " + string.Join(", ", t2.GetFields(BindingFlags.Public | BindingFlags.Instance).Select(f => f.Name + " = " + Format(f.GetValue(v), 2))) + " }";
         return t2.Name;
     }
+
+    static bool IsData(Type t) { return t.IsClass && t.IsSerializable && t.Assembly == assemblies[0] && !typeof(Delegate).IsAssignableFrom(t) && !typeof(IEnumerable).IsAssignableFrom(t); }
 
     static void FlushErrors()
     {

@@ -272,6 +272,11 @@ static class GameParts
         multi.enabled = false;
         multi.container = c;
         multi.endingContainer = UI("ending", multi.transform, false);
+        Transform e = multi.endingContainer.transform;
+        multi.firstGO = Img("firstGO", e).gameObject;
+        multi.secondGO = Img("secondGO", e).gameObject;
+        multi.selfFinishTimeLabel = Label("selfFinishTimeLabel", e);
+        multi.opponentFinishTimeLabel = Label("opponentFinishTimeLabel", e);
         Filled(multi, c.transform);
 
         PauseController pause = Panel<PauseController>("Pause", canvas, out c);
@@ -379,7 +384,7 @@ static class GameParts
         SettingsController st = Panel<SettingsController>("Settings", canvas, out c);
         st.container = c;
         Transform t = c.transform;
-        st.qualitySlider = MakeSlider("quality", t, 0, 2, st.qualitySliderChanged);
+        st.qualitySlider = MakeSlider("quality", t, 0, 3, st.qualitySliderChanged);
         st.sfxSlider = MakeSlider("sfx", t, 0, 1, st.sfxSliderChanged);
         st.musicSlider = MakeSlider("music", t, 0, 1, st.musicSliderChanged);
         st.sensitivitySlider = MakeSlider("sensitivity", t, 1, 10, st.sensitivitySliderChanged);

@@ -34,7 +34,7 @@ public static partial class Scenes
         int[] price = { 0, 15000, 30000, 45000, 60000, 90000 };
         RiderType[] rider = { RiderType.Rider1, RiderType.Racer, RiderType.Racer, RiderType.Urbanman, RiderType.Bobber, RiderType.Rider2 };
         float[] speed = { 180, 200, 215, 205, 170, 230 }, braking = { 60, 70, 75, 70, 55, 85 }, handling = { 60, 70, 75, 80, 55, 85 };
-        float[] accel = { 25, 30, 33, 32, 24, 36 }, nitro = { 1, 1, 2, 2, 1, 3 };
+        float[] accel = { 52, 56, 60, 58, 50, 65 }, nitro = { 1, 1, 2, 2, 1, 3 };
         Color[] paint = { Color.red, new Color(0, 0, 1), Color.black, Color.white };
         return new CarData {
             model = model, rider = rider[i], price = price[i], hasExtraLife = i == 2 || i >= 4,
@@ -233,7 +233,7 @@ public static partial class Scenes
 
         ToggleGroup mapGroup = Build.Add<ToggleGroup>(UI("MapToggles", root));
         map.mapToggles = new Toggle[4];
-        WeatherType[] weathers = { WeatherType.Day, WeatherType.Evening, WeatherType.Night };
+        WeatherType[] weathers = { WeatherType.Day, WeatherType.Evening, WeatherType.Night, WeatherType.Snow };
         map.levels = new LevelData[4];
         for (int i = 0; i < 4; i++) {
             LevelType lt = (LevelType)i;

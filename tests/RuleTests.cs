@@ -100,9 +100,9 @@ public class RuleTests
         for (int i = 0; i < 3; i++) GameController.playerMadeNearPass(1f);
         Play.EndRun();
         GameOverController g = GameOverController.instance;
-        Assert.Equal("3", g.nearpassPointsLabel.text);
-        Assert.Equal("+60C", g.nearpassCoinsLabel.text);
-        Assert.Equal("6C", g.scoreCoinsLabel.text);
+        Assert.Equal("4", g.nearpassPointsLabel.text); // the three and one ridden past in the 6 s
+        Assert.Equal("+80C", g.nearpassCoinsLabel.text);
+        Assert.Equal("10C", g.scoreCoinsLabel.text);
         Assert.Equal("+" + (int)(GameController.getFinalDistance() * 100) + "C", g.distanceCoinsLabel.text);
         int rows = Label(g.scoreCoinsLabel) + Label(g.distanceCoinsLabel) + Label(g.nearpassCoinsLabel) + Label(g.highspeedCoinsLabel)
                  + Label(g.frontliftCoinsLabel) + Label(g.eliminateCoinsLabel);
