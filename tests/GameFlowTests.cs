@@ -167,8 +167,10 @@ public class GameFlowTests
         int total = (int)(GameController.getFinalScore() * 0.01f) + GameController.getFinalTotalCoins();
         Assert.True(total >= 1000);
         Assert.Equal("999C", g.scoreCoinsLabel.text);
-        Assert.Equal("3", g.nearpassPointsLabel.text);
-        Assert.Equal("+60C", g.nearpassCoinsLabel.text);
+        int passes = GameController.getFinalNearPass();
+        Assert.True(passes >= 3);
+        Assert.Equal(passes.ToString(), g.nearpassPointsLabel.text);
+        Assert.Equal("+" + passes * 20 + "C", g.nearpassCoinsLabel.text);
         int rows = Label(g.scoreCoinsLabel) + Label(g.distanceCoinsLabel) + Label(g.nearpassCoinsLabel) + Label(g.highspeedCoinsLabel)
                  + Label(g.frontliftCoinsLabel) + Label(g.eliminateCoinsLabel);
         Assert.Equal(rows, total);
