@@ -155,9 +155,6 @@ public class DataController {
         Analytics.LogEvent("Coins", type.ToString(), "+" + amount);
     }
 
-    /// <summary>
-    /// Refused when the balance is short, so coins never go below 0.
-    /// </summary>
     public void removeCoins(int amount, CoinTransactionType type) {
         setInt("coins", coins - amount);
         Analytics.LogEvent("Coins", type.ToString(), "-" + amount);
