@@ -102,6 +102,7 @@ public class AIController : MonoBehaviour {
 
 	float blinkerDuration = 0.15f;
 	float laneChangeDuration = 3f;
+	bool isReturningToLane;
 
 	[NonSerialized]
 	public float trafficSpeed = 1f;
@@ -552,6 +553,7 @@ public class AIController : MonoBehaviour {
 		// one change every 6 s, and mobility 1 gives no wait.
 		if(actionMode || Time.time - lastLaneChangeTime > (1f - trafficMobility) * 10f) {
 			isSwitchingLane = true;
+			isReturningToLane = false;
 
 			lastLaneChangeTime = Time.time;
 
@@ -655,6 +657,10 @@ public class AIController : MonoBehaviour {
 				} else {
 					laneChangeDuration = Mathf.Clamp(3f - (speed / trafficSpeed) / 300f, 1.5f, 3f);
 				}
+				// A return to the car's own lane takes half the time.
+				if(isReturningToLane) {
+					laneChangeDuration *= 0.5f;
+				}
 
 				var elapsedLaneChangeDuration = Time.time - laneChangeMovementBeginTime;
 
@@ -737,6 +743,7 @@ public class AIController : MonoBehaviour {
 					laneChangeMovementBeginTime = Time.time;
 
 					laneChangeDuration *= 0.5f;
+					isReturningToLane = true;
 
 					previousLanePosition = aiTransform.position.x;
 					nextLanePosition = trafficController.lanePositions[targetLaneIndex] + (level > 2 ? UnityEngine.Random.Range(-0.4f, 0.4f) : 0f);

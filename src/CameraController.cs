@@ -339,7 +339,7 @@ public class CameraController : MonoBehaviour
 			cameraSpeed = (carPosition.z - oldCarPosition.z) / Time.deltaTime;
 			
 			if(currentCameraSettings.mode == CameraMode.FRONT) {	
-				targetPosition = Vector3.zero;
+				targetPosition = new Vector3(0, -0.18f, -0.2f);
 				targetRotation = Quaternion.Euler (acceleration * 5, carController.steeringAngle * 7, carController.steeringAngle * carController.carData.xRotationFactor * 0.5f);
 			}
 			else if(currentCameraSettings.mode == CameraMode.HOOD) {

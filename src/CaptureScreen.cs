@@ -74,6 +74,7 @@ public class CaptureScreen : MonoBehaviour {
 		tex.Apply();
 		
 		byte[] screenshot = tex.EncodeToPNG();
+		Destroy(tex);
 		System.IO.File.WriteAllBytes(savePath + "/" + fileName + ".png", screenshot);
 	}
 }

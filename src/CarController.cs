@@ -612,11 +612,11 @@ public class CarController : MonoBehaviour
 
 					float delta = carTransform.position.x - aiController.transform.position.x;
 
-					// Within 5 units of the AI's centre, the AI spins straight; beyond that, it
+					// Within 1 unit of the AI's centre, the AI spins straight; beyond that, it
 					// turns toward the side away from the player.
-					if (delta > 5.0f) {
+					if (delta > 1.0f) {
 						aiController.yRotation = 1;
-					} else if (delta >= -5.0f) {
+					} else if (delta >= -1.0f) {
 						aiController.yRotation = 0;
 					} else {
 						aiController.yRotation = -1;
@@ -1038,12 +1038,12 @@ public class CarController : MonoBehaviour
 		if (currentSpeed > speedAtGears [currentGear + 1]) {
 			if (currentGear < cachedCarData.maxEngineGear) {
 				currentGear++;
-			}
 
-			// While the RPM coroutine runs, isChangingGear freezes both throttle acceleration and
-			// the passive drag below.
-			StartCoroutine (GearUp (rpmForSpeed ()));
-			playMuzzle ();
+				// While the RPM coroutine runs, isChangingGear freezes both throttle acceleration and
+				// the passive drag below.
+				StartCoroutine (GearUp (rpmForSpeed ()));
+				playMuzzle ();
+			}
 		}
 
 		// The downshift waits until speed is 20 below the gear's floor. This keeps the gear from
@@ -1448,7 +1448,7 @@ public class CarController : MonoBehaviour
 	{
 		float newRPM;
 
-		if (cachedCarData.upgradedMaxSpeed > 1)
+		if (cachedCarData.maxEngineGear > 1)
 		{
 			if (currentGear == 1)
 			{

@@ -110,7 +110,7 @@ public class CustomizeUIController : MonoBehaviour
 
         // Sets up the rows and the prize for the restored mode. Called last, after every widget
         // value is set.
-        raceModeChanged(isRacing ? raceMode.ToString() : "free");
+        raceModeChanged(isRacing ? raceMode.ToString().ToLower() : "free");
     }
 
     /// <summary>
@@ -406,7 +406,7 @@ public class CustomizeUIController : MonoBehaviour
     public void raceDistanceChanged(float newValue)
     {
         raceDistance = newValue;
-        raceDistanceLabel.text = ((int)raceDistance).ToString() + " KM";
+        raceDistanceLabel.text = ((int)raceDistance).ToString() + (DataController.instance.speedUnitKMH ? " KM" : " MI");
         calculatePrize();
     }
 

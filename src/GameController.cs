@@ -708,6 +708,7 @@ public class GameController : MonoBehaviour
 
         multiplayerSelfFinishTime = 0;
         multiplayerOpponentFinishTime = 0;
+        rematchEnumerator = null;
 
         isNitroUsed = false;
         isNitroDown = false;

@@ -96,11 +96,11 @@ public class InputController : MonoBehaviour {
     
     /// <summary>
     /// These three share one value by default, so the nitro bar keeps one color unless they are set
-    /// in the inspector. The components are on a 0..255 scale while Color expects 0..1.
+    /// in the inspector.
     /// </summary>
-    public Color frontLiftFullColor = new Color(72f, 157f, 36f);
-    public Color frontLiftHalfColor = new Color(72f, 157f, 36f);
-    public Color frontLiftEmptyColor = new Color(72f, 157f, 36f);
+    public Color frontLiftFullColor = new Color(72f / 255f, 157f / 255f, 36f / 255f);
+    public Color frontLiftHalfColor = new Color(72f / 255f, 157f / 255f, 36f / 255f);
+    public Color frontLiftEmptyColor = new Color(72f / 255f, 157f / 255f, 36f / 255f);
     
     private static InputController _instance;
 

@@ -36,6 +36,8 @@ public class SoundController : MonoBehaviour
 
 	private IEnumerator audioCarBrakeEnumerator;
 
+	private IEnumerator fadeAllSoundsEnumerator;
+
 	private Dictionary<AudioType, AudioPool> audioList;
 
 	private int lastShiftState = 1;
@@ -173,14 +175,26 @@ public class SoundController : MonoBehaviour
 
 	public void fadeInAllSounds()
 	{
-		// The fade target is the sfx volume rather than 1, so the master listener ends at the sfx
-		// level.
-		base.StartCoroutine(this.fadeAllSounds(this.sfxVolume));
+		// The master listener goes back to full; the sfx and music volumes are set on their sources.
+		this.startFadeAllSounds(1f);
 	}
 
 	public void fadeOutAllSounds()
 	{
-		base.StartCoroutine(this.fadeAllSounds(0f));
+		this.startFadeAllSounds(0f);
+	}
+
+	/// <summary>
+	/// A fade still running is stopped first, so it does not end at its own target after this one.
+	/// </summary>
+	private void startFadeAllSounds(float volume)
+	{
+		if (this.fadeAllSoundsEnumerator != null)
+		{
+			base.StopCoroutine(this.fadeAllSoundsEnumerator);
+		}
+		this.fadeAllSoundsEnumerator = this.fadeAllSounds(volume);
+		base.StartCoroutine(this.fadeAllSoundsEnumerator);
 	}
 
 	/// <summary>

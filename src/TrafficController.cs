@@ -130,6 +130,7 @@ public class TrafficController : MonoBehaviour
 
 		maxPoliceCount = 0;		
 		activePoliceCount = 0;
+		policeActive = false;
 
 		trafficSpeed = 1f;
 		trafficMobility = 0.5f;
@@ -603,13 +604,13 @@ public class TrafficController : MonoBehaviour
 			}
 		}
 
-		// The player counts as the car ahead only when nearer than every AI found; the returned
-		// position is the player's rear end.
+		// The player counts as the car ahead (lower Z for oncoming cars) only when nearer than
+		// every AI found; the returned position is the player's rear end.
 		if(carController.currentLaneIndex == laneIndex)
 		{
-			if(carController.getPosition().z > aiPositionZ)
+			if(thisCar.isSameDirection ? carController.getPosition().z > aiPositionZ : carController.getPosition().z < aiPositionZ)
 			{
-				if(carController.getPosition().z - aiPositionZ < minDistance)
+				if(Mathf.Abs(carController.getPosition().z - aiPositionZ) < minDistance)
 				{
 					positionZ = carController.getPosition().z - carController.halfLength;
 					speed = carController.currentSpeed;
@@ -821,7 +822,8 @@ public class TrafficController : MonoBehaviour
 				GameController.eliminatedPolice++;
 			}
 
-			activePoliceCount--;
+			// A reset zeroes the counter before it frees the cars, so it is not taken below zero.
+			activePoliceCount = Mathf.Max(activePoliceCount - 1, 0);
 			usablePoliceAI.Add(ai);
 		}
 		else if(ai.type == AIType.RACER)
@@ -830,7 +832,7 @@ public class TrafficController : MonoBehaviour
 		}
 		else if(ai.type == AIType.SPORT)
 		{
-			activeSportAICount--;
+			activeSportAICount = Mathf.Max(activeSportAICount - 1, 0);
 			
 			usableSportAI.Add(ai);
 		}

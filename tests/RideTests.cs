@@ -335,7 +335,7 @@ public class RideTests
 
     // J26 sound: the first game's music plays at the saved volume; the sfx and music settings set the engine and music
     // sources (no music brings the wind); pausing fades the whole sound out while time stands still and resuming fades it
-    // back in.
+    // back in to full, whatever the sfx volume; a pause just after the countdown still fades to silence.
     [Fact]
     public void VolumeSettingsAndPauseFadeTheSound()
     {
@@ -351,12 +351,18 @@ public class RideTests
         DataController.instance.sfxVolume = 0f;
         Host.Run(1f);
         Assert.True(sound.audioCarEngine.volume < 0.01f && sound.audioCarEngineLoad.volume < 0.01f);
-        DataController.instance.sfxVolume = 1f;
+        DataController.instance.sfxVolume = 0.5f;
 
         InputController.instance.pauseClicked();
         Assert.Equal(0f, Time.timeScale);
         Host.Run(0.2f);
         Assert.InRange(AudioListener.volume, 0.1f, 0.9f);
+        Host.Run(1f);
+        Assert.Equal(0f, AudioListener.volume);
+        InputController.instance.resumeClicked();
+        Assert.True(Host.RunUntil(() => GameController.gameStatus == GameStatus.INGAME, 5f));
+        Host.Run(0.1f);
+        InputController.instance.pauseClicked();
         Host.Run(1f);
         Assert.Equal(0f, AudioListener.volume);
         InputController.instance.resumeClicked();

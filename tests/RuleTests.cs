@@ -40,23 +40,38 @@ public class RuleTests
         Sim.NoErrors();
     }
 
-    // J19 police caps: never more police than floor(difficulty * 10), and only level-1 police below difficulty 0.5.
+    // J19 police caps: never more police than floor(difficulty * 10), and only level-1 police below difficulty 0.5; in a
+    // race with police 0.1, one police car at a time, also after a crash has put the bike back and taken the police away.
     [Fact]
     public void PoliceStayWithinTheCapOfTheirDifficulty()
     {
         Custom(0.1f, 0.3f);
-        TrafficController traffic = TrafficController.instance;
         Assert.Equal(GameType.Police, ApplicationController.currentGameType);
+        Assert.True(MostPolice(900) >= 2);
+
+        Play.Game(GameType.Racing, () => {
+            RacingController.instance.setCurrentMap(0);
+            RacingController.instance.currentMap.currentRaceId = 2;
+            RacingController.instance.currentRace.policeRate = 0.1f;
+        });
+        Assert.True(Host.RunUntil(() => TrafficController.instance.activeAI.Any(a => a.type == AIType.POLICE), 30f));
+        GameController.instance.playerMadeCrash(CollisionType.BACK);
+        Assert.Equal(1, MostPolice(600));
+        Sim.NoErrors();
+    }
+
+    static int MostPolice(int steps)
+    {
+        TrafficController traffic = TrafficController.instance;
         int most = 0;
-        for (int i = 0; i < 900; i++) {
+        for (int i = 0; i < steps; i++) {
             Host.Step();
             AIController[] police = traffic.activeAI.Where(a => a.type == AIType.POLICE).ToArray();
             Assert.True(police.Length <= Mathf.FloorToInt(traffic.policeDifficulty * 10));
             Assert.All(police, p => Assert.Equal(1, p.level));
             most = Math.Max(most, police.Length);
         }
-        Assert.True(most >= 2);
-        Sim.NoErrors();
+        return most;
     }
 
     // J18 race positions and elimination: the HUD position follows the distances; the timer knocks out the last racer.
