@@ -92,8 +92,8 @@ public class RiderController : MonoBehaviour
 		if(editMode)
 		{
 			float z = carController.bodyTransform.localEulerAngles.z;
-			// Brings an angle above 90 to its negative side, so 350 degrees counts as -10.
-			if(z>90) z = z - 360;
+			// Folds an angle above 90 back into 0..90, so 350 degrees counts as 10.
+			if(z>90) z = 360 - z;
 			// Edit mode poses the rider at two thirds of full lean whatever the speed.
 			t = Mathf.Clamp(0.666666666f, 0, 1);
 			dirFactor = Mathf.Lerp(dirFactor, z/10, Time.deltaTime * 5);

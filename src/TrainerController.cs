@@ -249,11 +249,6 @@ public class TrainerController : MonoBehaviour
 			anchoredPosition.y = radius + 43f;
 		}
 
-		RectTransform boxTransform = boxGroup.GetComponent<RectTransform>();
-		boxTransform.pivot = pivot;
-		boxTransform.position = _target.transform.position;
-		boxTransform.anchoredPosition += anchoredPosition;
-
 		float start = Time.time;
 		float duration = 0.5f;
 		float end = start + duration;

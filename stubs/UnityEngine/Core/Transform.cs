@@ -104,7 +104,6 @@ namespace UnityEngine {
         public Vector2 anchorMin { get { return m_AnchorMin; } set { Vector2 a = anchoredPosition; m_AnchorMin = value; anchoredPosition = a; } }
         public Vector2 anchorMax { get { return m_AnchorMax; } set { Vector2 a = anchoredPosition; m_AnchorMax = value; anchoredPosition = a; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
         Rect ParentRect { get { RectTransform p = m_Parent as RectTransform; return (object)p != null ? p.rect : new Rect(0f, 0f, 0f, 0f); } }
         Vector2 AnchorReference {
             get {
