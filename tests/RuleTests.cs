@@ -48,6 +48,7 @@ public class RuleTests
         Custom(0.1f, 0.3f);
         Assert.Equal(GameType.Police, ApplicationController.currentGameType);
         Assert.True(MostPolice(900) >= 2);
+        Sim.NoErrors();
 
         Play.Game(GameType.Racing, () => {
             RacingController.instance.setCurrentMap(0);
