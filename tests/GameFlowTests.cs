@@ -14,12 +14,13 @@ static class Play
         Host.SetKey(KeyCode.UpArrow, true);
     }
 
-    public static void Race(int map, int race)
+    public static void Race(int map, int race, Action before = null)
     {
         Game(GameType.Racing, () => {
             RacingController.instance.currentRacingType = RacingType.NormalRacing;
             RacingController.instance.setCurrentMap(map);
             RacingController.instance.currentMap.currentRaceId = race;
+            if (before != null) before();
         });
     }
 

@@ -50,11 +50,7 @@ public class RuleTests
         Assert.True(MostPolice(900) >= 2);
         Sim.NoErrors();
 
-        Play.Game(GameType.Racing, () => {
-            RacingController.instance.setCurrentMap(0);
-            RacingController.instance.currentMap.currentRaceId = 2;
-            RacingController.instance.currentRace.policeRate = 0.1f;
-        });
+        Play.Race(0, 2, () => RacingController.instance.currentRace.policeRate = 0.1f);
         Assert.True(Host.RunUntil(() => TrafficController.instance.activeAI.Any(a => a.type == AIType.POLICE), 30f));
         GameController.instance.playerMadeCrash(CollisionType.BACK);
         Assert.Equal(1, MostPolice(600));
